@@ -8,7 +8,7 @@ using Microsoft.Win32;
 
 
 using LogDebug;
-using DiagnosticPlugin;
+using Alririo.CareCenter.DiagnosticPlugin;
 
 namespace Alririo.CareCenter.ACCUtilities
 { 

@@ -34,7 +34,7 @@ namespace Alririo.CareCenter.ACCUtilities
             brandName = brandName.ToLower();
 
             
-            if(CheckEnvironment.Instance.CheckModelType()== ModelType.AlririoNB)// OwnerCare
+            if(CheckEnvironment.Instance.CheckModelType()== ModelType.ModelTypeCommercial)// OwnerCare
             {
                 if (brandName == "alririo")
                 {

@@ -11,9 +11,6 @@ using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 using System.Globalization;
 
-using Alririo.CareCenter.ACCPlugin;
-using Alririo.CareCenter.ACCPlugin.PlugClient;
-using Alririo.CareCenter.ACCPlugin.PlugServer;
 using Alririo.CareCenter.DiagnosticPlugin;
 
 namespace Alririo.CareCenter.ACCUtilities {
