@@ -876,6 +876,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                         ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, selectQuery);
                         HardwareDeviceManager.GetSMBIOSRawData(searcher.Get());
                     }
+                    Memorytype = HardwareDeviceManager._MemoryType;
                 }
                 catch {
                 }
