@@ -209,6 +209,23 @@ namespace Alririo.CareCenter.Tests
             type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).SetValue(null, value);
         }
 
+        /// <summary>Waits up to ten seconds for a condition.</summary>
+        public static bool WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public static string NewFolder()
         {
             string path = Path.Combine(Path.GetTempPath(), "carecenter-tests", Guid.NewGuid().ToString("N"));

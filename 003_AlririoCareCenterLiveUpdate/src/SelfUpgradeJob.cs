@@ -54,8 +54,8 @@ namespace Alririo.CareCenter.LiveUpdate
 
             Launcher _Launcher = new Launcher();
 
-            // Only eOk counts as success. Every other launch code returns false.
-            if (_Launcher.Launch(executablePath, includedFiles, cypher, true) != CyanfishLaunchCode.eOk)
+            // Only INVOKESUCCEEDED counts as success. Every other launch code returns false.
+            if (_Launcher.Launch(executablePath, includedFiles, cypher, true) != LaunchCompletedEventArgs.LaunchErrorCode.INVOKESUCCEEDED)
             {
                 return false;
             }

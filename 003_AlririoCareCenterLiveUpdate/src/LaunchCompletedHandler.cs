@@ -1,0 +1,4 @@
+namespace Alririo.CareCenter.LiveUpdate
+{
+    public delegate void LaunchCompletedHandler(LaunchCompletedEventArgs e);
+}
