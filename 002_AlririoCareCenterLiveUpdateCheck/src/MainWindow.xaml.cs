@@ -212,7 +212,8 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             try
             {
                 DateTime updateTime = DateTime.Now.Subtract(new TimeSpan(1, 0, 0));
-                updateTime = UpdaterEnvironment.LastUpdateTime.Add(UpdaterEnvironment.UpdateTimeInterval);
+                if (UpdaterEnvironment.UpdateTimeInterval != TimeSpan.MaxValue)
+                    updateTime = UpdaterEnvironment.LastUpdateTime.Add(UpdaterEnvironment.UpdateTimeInterval);
 
                 // Skips the check when the last one succeeded and the next due time is still
                 // ahead, or when the interval is MaxValue. Example: last check at 09:00 with a
@@ -228,6 +229,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 else
                 {
                     _pLiveUpdateManager = new LiveUpdateManager();
+                    _pLiveUpdateManager.CheckUpdatesCompleted += CheckUpdatesCompletedCallback;
                     _pLiveUpdateManager.CheckUpdates();
                                        
                     Report report;
@@ -257,7 +259,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 {
                     try
                     {
-                        if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.Success)
+                        if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS)
                         {
                             _pUpdates = e.GetUpdates();
 
@@ -308,7 +310,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                                 Close();
                             }
                         }
-                        else if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.Failure)
+                        else if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR)
                         {
                             // A failed check closes the window and shows no notification.
                             LogDebug.Log.w("LiveUpdateChecker.MainWindow::CheckUpdatesCompletedCallback(): Unknown error.");
