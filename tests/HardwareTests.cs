@@ -121,6 +121,17 @@ namespace Alririo.CareCenter.Tests
         }
 
         [Fact]
+        public void GetFUBDLRInfo_ReadsTheMetadataKey_AndShowsAMissingValueAsNA()
+        {
+            Machine.SetValue(@"SOFTWARE\OEM\Metadata", "FUB", "FUB-2021.03");
+            string fub = null, dlr = null;
+            HardwareDeviceManager.GetFUBDLRInfo(ref fub, ref dlr);
+            Assert.Equal("FUB-2021.03", fub);
+            Assert.Equal("N/A", dlr);
+            Assert.Equal("RESULT=OK,FUB=FUB-2021.03,DLR=EMPTY", FUB.GetFUBString());
+        }
+
+        [Fact]
         public void GetMachineType_FollowsTheRegistryType_ElseTheFirstChassisType()
         {
             Machine.SetValue(@"SOFTWARE\OEM\Metadata", "Type", "tablet");
