@@ -30,16 +30,12 @@ namespace SharpBits.Base
         public ulong BytesTransferred { get; private set; }
     }
 
-    public class FileProgress
+    public class FileProgress : JobProgress
     {
-        internal FileProgress(ulong bytesTotal, ulong bytesTransferred, bool completed)
+        internal FileProgress(ulong bytesTotal, ulong bytesTransferred, bool completed) : base(bytesTotal, bytesTransferred)
         {
-            BytesTotal = bytesTotal;
-            BytesTransferred = bytesTransferred;
             Completed = completed;
         }
-        public ulong BytesTotal { get; private set; }
-        public ulong BytesTransferred { get; private set; }
         public bool Completed { get; private set; }
     }
 
