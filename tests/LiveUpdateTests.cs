@@ -244,11 +244,12 @@ namespace Alririo.CareCenter.Tests
         }
     }
 
-    public class LauncherTests : LiveUpdateTest
+    /// <summary>A DSA key of the test's own, its public key where the Launcher reads it.</summary>
+    public abstract class SignedPackageTest : LiveUpdateTest
     {
         private readonly DSACryptoServiceProvider _key = new DSACryptoServiceProvider(1024);
 
-        public LauncherTests()
+        protected SignedPackageTest()
         {
             File.WriteAllText(UpdaterEnvironment.PublickeyLocalPath, _key.ToXmlString(false));
         }
@@ -274,7 +275,10 @@ namespace Alririo.CareCenter.Tests
             Array.Reverse(signature);
             return Convert.ToBase64String(signature);
         }
+    }
 
+    public class LauncherTests : SignedPackageTest
+    {
         [Fact]
         public void Launch_StartsASignedProgram_AndReportsItsExitCode()
         {
@@ -316,7 +320,7 @@ namespace Alririo.CareCenter.Tests
         }
     }
 
-    public class SelfUpgradeJobTests : LauncherTests
+    public class SelfUpgradeJobTests : SignedPackageTest
     {
         private void WriteFpex(string cypher, string version)
         {

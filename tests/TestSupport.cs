@@ -162,9 +162,22 @@ namespace Alririo.CareCenter.Tests
         /// <summary>Removes every key the tests write, so each test starts from a bare machine.</summary>
         public static void ResetRegistry()
         {
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\OEM", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", false);
+            // Mono's file registry now and then refuses the delete of keys written just before
+            // ("marked for deletion"); it is tried again.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\OEM", false);
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node", false);
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", false);
+                    return;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         public static void SetValue(string key, string name, object value)
