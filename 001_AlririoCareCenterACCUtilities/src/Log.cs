@@ -15,6 +15,7 @@ namespace LogDebug
         private static string _strLogPath = null;
         private static int _iLogLevel = 0;
         private static object _pLogLock = new object();
+        private static readonly string _strFileName = Process.GetCurrentProcess().ProcessName + ".log";
         #endregion
 
         #region Settings
@@ -51,7 +52,7 @@ namespace LogDebug
                 lock (_pLogLock)
                 {
                     Directory.CreateDirectory(_strLogPath);
-                    string strFile = Path.Combine(_strLogPath, Process.GetCurrentProcess().ProcessName + ".log");
+                    string strFile = Path.Combine(_strLogPath, _strFileName);
                     File.AppendAllText(strFile, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff}, {1}, {2}, {3}{4}",
                         DateTime.Now, strLetter, strMessage, ex, Environment.NewLine));
                 }
