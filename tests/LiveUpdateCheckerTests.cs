@@ -13,7 +13,7 @@ namespace Alririo.CareCenter.Tests
     public class LiveUpdateCheckerTests
     {
         [Fact]
-        public void TheCheckerHoldsTheDictionariesAppLoadResourceFallsBackTo()
+        public void TheCheckerHoldsItsStartupPageAndTheDictionariesAppLoadResourceFallsBackTo()
         {
             Assembly checker = Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LiveUpdateChecker.exe"));
             Hashtable pages = new Hashtable();
@@ -23,6 +23,8 @@ namespace Alririo.CareCenter.Tests
                     pages[entry.Key] = entry.Value;
             }
 
+            // App.xaml's StartupUri "MainWindow.xaml", resolved at the application root
+            Assert.Contains("mainwindow.baml", pages.Keys.Cast<string>());
             // pack://application:,,,/LiveUpdateChecker;component/Resource/Style/AlririoStyle_96.xaml and .../Resource/MUI/en.xaml
             Assert.Contains("resource/style/alririostyle_96.baml", pages.Keys.Cast<string>());
             Stream mui = (Stream)pages["resource/mui/en.baml"];
