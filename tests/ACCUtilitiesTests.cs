@@ -47,6 +47,11 @@ namespace Alririo.CareCenter.Tests
             Assert.Equal("alririo", new CheckEnvironment().CheckBrand());
             Machine.SetValue(@"SOFTWARE\OEM\Metadata", "Brand", "Contoso");
             Assert.Equal("alririo", new CheckEnvironment().CheckBrand());
+
+            // No 32-bit key at all: the native key still answers.
+            Machine.ResetRegistry();
+            Machine.SetValue(@"SOFTWARE\OEM\Metadata", "Brand", "Gateway Computers");
+            Assert.Equal("Gateway", new CheckEnvironment().CheckBrand());
         }
 
         [Fact]

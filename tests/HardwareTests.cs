@@ -191,27 +191,56 @@ namespace Alririo.CareCenter.Tests
     public class CommandTests
     {
         [Fact]
-        public void RunCommand_ReturnsTheExitCodeThroughCmd()
+        public void RunCommand_ReturnsTheExitCodeThroughCmd_AndKeepsAQuotedArgumentWhole()
         {
             Assert.Equal(3, CommUtils.RunCommand("exit 3"));
             Assert.Equal(0, CommUtils.RunCommand("true"));
+
+            string folder = Machine.NewFolder();
+            Assert.Equal(0, CommUtils.RunCommand("mkdir \"two words\"", true, folder));
+            Assert.Equal(new[] { "two words" }, Directory.GetDirectories(folder).Select(Path.GetFileName));
         }
 
         [Fact]
         public void ExecuteCommandSync_PrintsTheOutput()
+        {
+            Assert.Contains("hello from cmd", Output(() => CommUtils.ExecuteCommandSync("echo hello from cmd")));
+        }
+
+        [Fact]
+        public void DeleteTask_DeletesTheTaskItIsGiven()
+        {
+            // Windows' "start" runs the rest of the line: here it prints the arguments SchTasks gets.
+            string folder = Machine.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "Start"), "#!/bin/sh\nshift 3; printf '[%s]' \"$@\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(folder, "Start")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+                Assert.Contains("[/Delete][/TN][NightlyScan][/F]", Output(() => CommUtils.DeleteTask("NightlyScan")));
+                Assert.Contains(@"[/TN][Alririo\Care Center Update][/F]", Output(() => CommUtils.DeleteTask(@"Alririo\Care Center Update")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        private static string Output(Action action)
         {
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             try
             {
                 Console.SetOut(output);
-                CommUtils.ExecuteCommandSync("echo hello from cmd");
+                action();
             }
             finally
             {
                 Console.SetOut(console);
             }
-            Assert.Contains("hello from cmd", output.ToString());
+            return output.ToString();
         }
     }
 }

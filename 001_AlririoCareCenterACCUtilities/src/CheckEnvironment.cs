@@ -134,26 +134,23 @@ namespace Alririo.CareCenter.ACCUtilities
                 {
                     // The 32-bit registry view is read first, then the native path.
                     objRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\OEM\\Metadata");
-                    if (objRegKey != null)
+                    object val = objRegKey?.GetValue("Brand");
+                    if (val != null && val is string)
                     {
-                        object val = objRegKey.GetValue("Brand");
-                        if (val != null && val is string)
-                        {
-                            objRegKey.Close();
-                            brandName = (string)val;
-                        }
-                        else
-                        {
-                            objRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\OEM\\Metadata");
+                        objRegKey.Close();
+                        brandName = (string)val;
+                    }
+                    else
+                    {
+                        objRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\OEM\\Metadata");
 
-                            if (objRegKey != null)
+                        if (objRegKey != null)
+                        {
+                            val = objRegKey.GetValue("Brand");
+                            if (val != null && val is string)
                             {
-                                val = objRegKey.GetValue("Brand");
-                                if (val != null && val is string)
-                                {
-                                    objRegKey.Close();
-                                    brandName = (string)val;
-                                }
+                                objRegKey.Close();
+                                brandName = (string)val;
                             }
                         }
                     }

@@ -185,7 +185,7 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             try
             {
-                ExecuteCommandSync(@"Start /WAIT /B SchTasks /Delete /TN ACtC /F");
+                ExecuteCommandSync("Start /WAIT /B SchTasks /Delete /TN \"" + taskName + "\" /F");
             }
             catch (Exception)
             {

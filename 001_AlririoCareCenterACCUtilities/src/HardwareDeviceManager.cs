@@ -781,9 +781,9 @@ namespace Alririo.CareCenter.ACCUtilities {
             lock (_pHardwareDeviceLock) {
                 try {
                     if (HardwareDeviceManager.lstrNetwork_adapter.Count == 0) {
-                        // Backslashes are doubled twice: once for the WQL string and once for the
-                        // LIKE pattern, so the pattern matches a literal "ROOT\" prefix.
-                        HardwareDeviceManager.Get_WMI_Info(@"SELECT * FROM Win32_NetworkAdapter WHERE Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\\\%'", "Name", ref HardwareDeviceManager.lstrNetwork_adapter);
+                        // The backslash is doubled once, for the WQL string (LIKE has no escape),
+                        // so the pattern matches a literal "ROOT\" prefix.
+                        HardwareDeviceManager.Get_WMI_Info(@"SELECT * FROM Win32_NetworkAdapter WHERE Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\%'", "Name", ref HardwareDeviceManager.lstrNetwork_adapter);
                     }
                     _lstrNetworkDevice = HardwareDeviceManager.lstrNetwork_adapter;
                 }

@@ -20,31 +20,18 @@ namespace Alririo.CareCenter.Examples
             Print("App version", env.GetAppVersion());
             Print("Machine type", HardwareDeviceManager.GetMachineType().ToString());
 
-            string text = string.Empty;
-            HardwareDeviceManager.GetModelName(ref text);
-            Print("Model name", text);
-            HardwareDeviceManager.GetSerialNumber(ref text);
-            Print("Serial number", text);
-            HardwareDeviceManager.GetSNID(ref text);
-            Print("SNID", text);
-            HardwareDeviceManager.GetCPUCore(ref text);
-            Print("CPU cores", text);
-            HardwareDeviceManager.GetCPUCacheL1(ref text);
-            Print("L1 cache", text);
-            HardwareDeviceManager.GetCPUCacheL2(ref text);
-            Print("L2 cache", text);
-            HardwareDeviceManager.GetMemoryType(ref text);
-            Print("Memory type", text);
-            HardwareDeviceManager.GetUUID(ref text);
-            Print("UUID", text);
-            HardwareDeviceManager.GetBiosDate(ref text);
-            Print("BIOS date", text);
-            HardwareDeviceManager.GetComputerName(ref text);
-            Print("Computer name", text);
-            HardwareDeviceManager.GetWorkGroup(ref text);
-            Print("Workgroup", text);
-            HardwareDeviceManager.GetDomain(ref text);
-            Print("Domain", text);
+            Print("Model name", Read(HardwareDeviceManager.GetModelName));
+            Print("Serial number", Read(HardwareDeviceManager.GetSerialNumber));
+            Print("SNID", Read(HardwareDeviceManager.GetSNID));
+            Print("CPU cores", Read(HardwareDeviceManager.GetCPUCore));
+            Print("L1 cache", Read(HardwareDeviceManager.GetCPUCacheL1));
+            Print("L2 cache", Read(HardwareDeviceManager.GetCPUCacheL2));
+            Print("Memory type", Read(HardwareDeviceManager.GetMemoryType));
+            Print("UUID", Read(HardwareDeviceManager.GetUUID));
+            Print("BIOS date", Read(HardwareDeviceManager.GetBiosDate));
+            Print("Computer name", Read(HardwareDeviceManager.GetComputerName));
+            Print("Workgroup", Read(HardwareDeviceManager.GetWorkGroup));
+            Print("Domain", Read(HardwareDeviceManager.GetDomain));
 
             List<string> list = new List<string>();
             HardwareDeviceManager.GetDeviceNetwork(ref list);
@@ -58,6 +45,16 @@ namespace Alririo.CareCenter.Examples
             HardwareDeviceManager.GetDeviceHardDrive(ref drives, true);
             foreach (HardwareDeviceManager.HardDriveName drive in drives)
                 Print("Hard drive", drive.HardDeviceName + ", " + drive.HardModelName + ", " + drive.HardDriveSize + ", " + drive.HardDriveType + ", SN " + drive.HardDriveSN);
+        }
+
+        private delegate void Getter(ref string value);
+
+        /// <summary>Each getter starts from an empty value: one that finds nothing leaves it so.</summary>
+        private static string Read(Getter getter)
+        {
+            string value = string.Empty;
+            getter(ref value);
+            return value;
         }
 
         private static void Print(string name, string value)

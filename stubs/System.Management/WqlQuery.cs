@@ -1,6 +1,6 @@
 // Part of the System.Management stand-in (see ManagementObjectSearcher.cs): the WQL the code
 // writes, SELECT */properties FROM class [WHERE ...] with =, !=, <>, <, >, NULL, IS [NOT] NULL,
-// [NOT] LIKE with % and _ (a backslash takes the next character as it is), NOT, AND, OR and
+// [NOT] LIKE with % and _ (a backslash in the pattern is itself, as in WQL), NOT, AND, OR and
 // parentheses. Strings compare ignoring case, as WMI does.
 using System.Collections.Generic;
 using System.Globalization;
@@ -189,11 +189,7 @@ namespace System.Management
                 else if (like[i] == '_')
                     pattern.Append('.');
                 else
-                {
-                    if (like[i] == '\\' && i + 1 < like.Length)
-                        i++;
                     pattern.Append(Regex.Escape(like[i].ToString()));
-                }
             }
             return new Regex(pattern.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
