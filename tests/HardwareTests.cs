@@ -64,6 +64,7 @@ namespace Alririo.CareCenter.Tests
             Assert.Equal("DESKTOP-AL1", text);
             HardwareDeviceManager.GetWorkGroup(ref text);
             Assert.Equal("WORKGROUP", text);
+            text = null; // the domain is the workgroup's value too: it must be handed back, not left over
             HardwareDeviceManager.GetDomain(ref text);
             Assert.Equal("WORKGROUP", text);
 
