@@ -291,7 +291,8 @@ namespace Alririo.CareCenter.Tests
                 download.OnJobTransferred += (s, e) => transferred.Set();
 
                 string id;
-                download.CreateDownload(new List<string> { server.Url + "files/a.txt", server.Url + "files/slow.bin" }, folder + "/", out id);
+                // The folder without a trailing separator: the files still go into it.
+                download.CreateDownload(new List<string> { server.Url + "files/a.txt", server.Url + "files/slow.bin" }, folder, out id);
                 download.Resume(id);
 
                 Assert.True(transferred.Wait(30000));

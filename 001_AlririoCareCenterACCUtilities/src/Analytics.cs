@@ -201,11 +201,10 @@ namespace Alririo.CareCenter.ACCUtilities
                 Random rand_cookie_random = new Random(Guid.NewGuid().GetHashCode());
                 cookies.Append("." + rand_cookie_random.Next(0, 2000000000));
                 System.IFormatProvider format = System.Globalization.CultureInfo.InvariantCulture;
-                // The seconds since 1970 use DateTime.Now, which is local time, so the value is
-                // off from the Unix time by the UTC offset. For example, at UTC+8 it is 28800
-                // higher. The same value is used for first, previous and current visit.
+                // The seconds since 1970 in UTC, the Unix time. The same value is used for first,
+                // previous and current visit.
                 DateTime start_initial_date = DateTime.ParseExact("19700101000000", "yyyyMMddHHmmss", format);
-                DateTime timestamp_stop = DateTime.Now;
+                DateTime timestamp_stop = DateTime.UtcNow;
                 TimeSpan span_start = new TimeSpan(start_initial_date.Ticks);
                 TimeSpan span_stop = new TimeSpan(timestamp_stop.Ticks);
                 TimeSpan span_always = span_stop.Subtract(span_start).Duration();

@@ -21,6 +21,9 @@ namespace Alririo.CareCenter.ACCUtilities
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetDC(IntPtr Hwnd);
+
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
         private const int LOGPIXELSX = 88;
         private const int LOGPIXELSY = 90;
 
@@ -72,6 +75,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 IntPtr hdc = GetDC(IntPtr.Zero);
 
                 double dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+                ReleaseDC(IntPtr.Zero, hdc);
 
                 return dpi;
             }
@@ -84,6 +88,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 IntPtr hdc = GetDC(IntPtr.Zero);
 
                 double dpi = GetDeviceCaps(hdc, LOGPIXELSY);
+                ReleaseDC(IntPtr.Zero, hdc);
 
                 return dpi;
             }
@@ -97,6 +102,7 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             IntPtr hdc = GetDC(IntPtr.Zero);
             double dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+            ReleaseDC(IntPtr.Zero, hdc);
             int itest = 96;
             if (dpi <= 96)
                 itest = 96;
@@ -142,6 +148,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     }
                     else
                     {
+                        objRegKey?.Close();
                         objRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\OEM\\Metadata");
 
                         if (objRegKey != null)
@@ -158,6 +165,10 @@ namespace Alririo.CareCenter.ACCUtilities
                 catch (Exception ex)
                 {
                     Log.w("[CheckEnvironment] [CheckBrand] read registry fail.", ex);
+                }
+                finally
+                {
+                    objRegKey?.Close();
                 }
 
                 //In case, the registry information is error(not exist)
@@ -182,7 +193,7 @@ namespace Alririo.CareCenter.ACCUtilities
                             catch (Exception ex)
                             {
                                 brandName = "Alririo";
-                                Log.e("[Check WMI] Exception on read: " + objMO.GetPropertyValue("Manufacturer"), ex);
+                                Log.e("[Check WMI] Exception on read: Manufacturer", ex);
                             }
                         }
                     }

@@ -156,6 +156,8 @@ namespace Alririo.CareCenter.ACCUtilities
                 {
                 }
             }
+            softwareKeyx86?.Close();
+            softwareKeyx64?.Close();
             return registryKeyIsExist;
         }
         /// <summary>
@@ -209,6 +211,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 process.Start();
 
                 string result = process.StandardOutput.ReadToEnd();
+                process.Close();
                 Console.WriteLine(result);
             }
             catch (Exception)

@@ -92,6 +92,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
                 sr = new StreamReader(response.GetResponseStream());
                 respone = sr.ReadToEnd();
+                response.Close();
 
                 XmlDocument xmlWriteDoc = new XmlDocument();
                 xmlWriteDoc.XmlResolver = null;
@@ -134,12 +135,12 @@ namespace Alririo.CareCenter.ACCUtilities
                 _strNodePter = "AlririoCareCenter/NetworkPing/WebLink";
                 _strNodeValue = "AlririoCareCenter/GeneralUpdate/SupportModel";
                 
-                    //Site list not update
-                    _lstIPConfigList.Clear();
-                    _lstModelList.Clear();
                 //MDS - acquire lock here
                 lock (_pConfigLock)
                 {
+                    //Site list not update
+                    _lstIPConfigList.Clear();
+                    _lstModelList.Clear();
                     try
                     {
                         XmlNodeList tempList = _objXMLDoc.SelectNodes(_strNodePter);

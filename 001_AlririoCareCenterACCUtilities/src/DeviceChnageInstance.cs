@@ -64,7 +64,10 @@ namespace Alririo.CareCenter.ACCUtilities
             {
                 Log.e(NAME + "[GetDeviceChangeInstance] can't get instance.", _ex);
             }
-            return _dicDeviceChange[Target_DeviceGuid];
+            lock(_dicDeviceChange)
+            {
+                return _dicDeviceChange[Target_DeviceGuid];
+            }
         }
         #endregion
     }
@@ -73,11 +76,13 @@ namespace Alririo.CareCenter.ACCUtilities
     {
         private IntPtr deviceEventHandle;
         private bool _bFlag_AppUIThreadRegister;
+        private Guid _TargetDeviceGuid;
 
         #region Constructor
         public DeviceChangeDetector(Guid Target_DeviceGuid)
         {
             _bFlag_AppUIThreadRegister = true;
+            _TargetDeviceGuid = Target_DeviceGuid;
             RegisterForDeviceChange(Target_DeviceGuid);
         }
         public void Release()
@@ -91,6 +96,7 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             LogDebug.Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): To register device notification => DeviceGuid = " + _DevClassGuid.ToString());
             bool bResult = true;
+            IntPtr _DevBroadcastObjectPtr = IntPtr.Zero;
 
             try
             {
@@ -101,7 +107,6 @@ namespace Alririo.CareCenter.ACCUtilities
                 _DevBroadcastObject.dbcc_devicetype = 5;
                 _DevBroadcastObject.dbcc_classguid = _DevClassGuid;
 
-                IntPtr _DevBroadcastObjectPtr = new IntPtr();
                 _DevBroadcastObjectPtr = Marshal.AllocHGlobal(_objDevBroadcastObject_size);
                 Marshal.StructureToPtr(_DevBroadcastObject, _DevBroadcastObjectPtr, true);
 
@@ -125,12 +130,15 @@ namespace Alririo.CareCenter.ACCUtilities
                     LogDebug.Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): Failed to register device notification => ErrorCode = 0x" + lastError.ToString("X"));
 
                 }
-                Marshal.FreeHGlobal(_DevBroadcastObjectPtr);
             }
             catch(Exception _ex)
             {
                 LogDebug.Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): Exception => " + _ex.ToString());
                 bResult = false;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(_DevBroadcastObjectPtr);
             }
             return bResult;
         }
@@ -153,6 +161,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     }
                 }
                 deviceEventHandle = IntPtr.Zero;
+                (System.Windows.PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow) as System.Windows.Interop.HwndSource)?.RemoveHook(ParserWinProcMessageWPF);
             }
             catch(Exception _ex)
             {
@@ -172,7 +181,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 {
                     case Win32Wrapper.DBT_DEVICEARRIVAL:
                         Win32Wrapper.DBTDEVTYP devType = (Win32Wrapper.DBTDEVTYP)Marshal.ReadInt32(lParam, 4);
-                        if(devType == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE)
+                        if(devType == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE && IsTargetClass(lParam))
                         {
                             if(_bFlag_AppUIThreadRegister == true)
                             {
@@ -188,7 +197,7 @@ namespace Alririo.CareCenter.ACCUtilities
                         break;
                     case Win32Wrapper.DBT_DEVICEREMOVECOMPLETE:
                         Win32Wrapper.DBTDEVTYP devType2 = (Win32Wrapper.DBTDEVTYP)Marshal.ReadInt32(lParam, 4);
-                        if(devType2 == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE)
+                        if(devType2 == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE && IsTargetClass(lParam))
                         {
                             if(_bFlag_AppUIThreadRegister == true)
                             {
@@ -207,6 +216,13 @@ namespace Alririo.CareCenter.ACCUtilities
             }
             return IntPtr.Zero;
         }
+        // The window is shared by every detector: only the class this one registered (or all, for
+        // Guid.Empty) raises its event.
+        private bool IsTargetClass(IntPtr lParam)
+        {
+            return _TargetDeviceGuid == Guid.Empty || Marshal.PtrToStructure<Win32Wrapper.DEV_BROADCAST_DEVICEINTERFACE>(lParam).dbcc_classguid == _TargetDeviceGuid;
+        }
+
         private void Thread_TriggerDeviceChangeEvent()
         {
             if(DevicesChangeEvent != null)

@@ -26,6 +26,7 @@ namespace Alririo.CareCenter.ACCUtilities
         public event EventHandler<ProgressEventArgs> OnJobTransferring;
         public NotificationEventArgs NotificationEventArgs;
         public ErrorNotificationEventArgs ErrorNotificationEventArgs;
+        private Timer _pProgressTimer = null;
         public class ProgressEventArgs : EventArgs
         {
             public string JodGUID { get; set; }
@@ -64,11 +65,11 @@ namespace Alririo.CareCenter.ACCUtilities
                );
 
             //tthread for jobprogress update
-            Timer tt = new Timer(new TimerCallback(JobProgressUpdate));
+            _pProgressTimer = new Timer(new TimerCallback(JobProgressUpdate));
 
             // A due time of 0 and a period of 1000 fire the first callback at once and then one
-            // every second. The timer is held only in a local variable.
-            tt.Change(0, 1000);
+            // every second. The field keeps the timer from being collected.
+            _pProgressTimer.Change(0, 1000);
         }
         #endregion
         /// <summary>
@@ -101,21 +102,21 @@ namespace Alririo.CareCenter.ACCUtilities
             }
             else
             {
-                BitsJob bitsJob = _bitsManager.CreateJob(_strDisplayName, JobType.Download);
                 Collection<BitsFileInfo> colFiles = new Collection<BitsFileInfo>();
 
                 foreach (string strURLPath in lURLs)
                 {
                     Uri u = new Uri(strURLPath);
-                    // Only the directory part of strlocalFolderPath is kept. For example,
-                    // "C:\\dl\\x" resolves to "C:\\dl" and "C:\\dl\\" stays "C:\\dl". The file
-                    // name comes from the last URL segment, so two URLs ending in the same name
-                    // point to the same local file.
-                    BitsFileInfo bitsFileInfo = new BitsFileInfo(strURLPath, Path.Combine(Path.GetDirectoryName(strlocalFolderPath), Path.GetFileName(u.LocalPath)).ToString());
+                    // The file goes into strlocalFolderPath, with or without a trailing separator.
+                    // The file name comes from the last URL segment, so two URLs ending in the
+                    // same name point to the same local file.
+                    BitsFileInfo bitsFileInfo = new BitsFileInfo(strURLPath, Path.Combine(strlocalFolderPath, Path.GetFileName(u.LocalPath)).ToString());
 
                     colFiles.Add(bitsFileInfo);
                 }
 
+                // Created once every URL has been read, so a malformed one leaves no job behind.
+                BitsJob bitsJob = _bitsManager.CreateJob(_strDisplayName, JobType.Download);
                 bitsJob.AddFiles(colFiles);
 
                 // BITS takes these values in seconds: a 1 second retry delay and a 6 second
@@ -173,7 +174,6 @@ namespace Alririo.CareCenter.ACCUtilities
 
         /// <summary>
         /// Suspends the job before raising OnJobError, so the job stays paused until it is resumed.
-        /// If there are no subscribers, the null event throws and the exception is only logged.
         /// </summary>
         private void bitsManager_OnJobError(object sender, ErrorNotificationEventArgs e)
         {
@@ -181,7 +181,7 @@ namespace Alririo.CareCenter.ACCUtilities
             {
                 e.Job.Suspend();
 
-                OnJobError(sender, e);
+                OnJobError?.Invoke(sender, e);
             }
             catch (Exception ex) { Log.e("ACCUtilities.FileDownload::bitsManager_OnJobError()", ex); }
 
@@ -195,7 +195,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 // OnJobTransferred subscribers see completed files.
                 e.Job.Complete();
 
-                OnJobTransferred(sender, e);
+                OnJobTransferred?.Invoke(sender, e);
             }
             catch (Exception ex) { Log.e("ACCUtilities.FileDownload::bitsManager_OnJobTransferred()", ex); }
         }
@@ -245,14 +245,14 @@ namespace Alririo.CareCenter.ACCUtilities
 
         #region Job Progress Thread
         /// <summary>
-        /// Runs on a thread-pool thread every second. It enumerates m_lDownloaJobs without a lock,
-        /// so a concurrent CreateDownload or refresh can throw here, and that exception is logged.
+        /// Runs on a thread-pool thread every second. It walks a copy of m_lDownloaJobs, so a
+        /// concurrent CreateDownload or refresh doesn't break the walk.
         /// </summary>
         private void JobProgressUpdate(object sender)
         {
             try
             {
-                foreach (BitsJob bitsJob in m_lDownloaJobs)
+                foreach (BitsJob bitsJob in m_lDownloaJobs.ToArray())
                 {
                     // Only jobs in the Transferring state raise progress. Queued, suspended or
                     // errored jobs are silent.
@@ -277,7 +277,7 @@ namespace Alririo.CareCenter.ACCUtilities
                         e.Files = lsFileProgressInfo;
                         // Raised on the timer thread, so WPF handlers must marshal to the
                         // dispatcher before touching UI.
-                        OnJobTransferring(this, e);
+                        OnJobTransferring?.Invoke(this, e);
                     }
                 }
             }
@@ -287,17 +287,17 @@ namespace Alririo.CareCenter.ACCUtilities
 
         public void ResumeAllJob()
         {
-            try
+            // Suspend followed by Resume restarts each job. A failure on one job is logged and
+            // the loop goes on with the rest.
+            foreach (BitsJob bitsJob in m_lDownloaJobs)
             {
-                // Suspend followed by Resume restarts each job. A failure on one job stops the
-                // loop for the rest.
-                foreach (BitsJob bitsJob in m_lDownloaJobs)
+                try
                 {
                     bitsJob.Suspend();
                     bitsJob.Resume();
                 }
+                catch (Exception ex) { Log.e("ACCUtilities.FileDownload::ResumeAllJob()", ex); }
             }
-            catch (Exception ex) { Log.e("ACCUtilities.FileDownload::ResumeAllJob()", ex); }
         }
     }
 }

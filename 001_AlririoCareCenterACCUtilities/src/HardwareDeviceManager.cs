@@ -940,11 +940,11 @@ namespace Alririo.CareCenter.ACCUtilities {
                                                 break;
                                             }
 
-                                            // With several addresses, the first goes to the IPv4
-                                            // list and every later one to the IPv6 list. So an
-                                            // adapter can add several IPv6 entries, and the lists
-                                            // need not line up one-to-one with the MAC list.
-                                            if (counter == 0) {
+                                            // With several addresses, a colon marks each IPv6 one
+                                            // as well. So an adapter can add several entries to
+                                            // either list, and the lists need not line up
+                                            // one-to-one with the MAC list.
+                                            if (str2.IndexOf(":") == -1) {
                                                 lstrIPv4.Add(str2);
                                                 strIPv4 = str2;
                                             }
@@ -1516,7 +1516,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 HardwareDeviceManager.GetDeviceBattery(ref HardwareDeviceManager.lstrPower_Source);
                 // The status row comes from the live power status, not from the battery names
                 // collected above.
-                if (HardwareDeviceManager.lstrPower_Source.Capacity > 0) {
+                if (HardwareDeviceManager.lstrPower_Source.Count > 0) {
                     SYSTEM_POWER_STATUS powerstatus = new SYSTEM_POWER_STATUS();
                     GetSystemPowerStatus(out powerstatus);
                     string _strBPowerInfo = string.Empty;
