@@ -455,6 +455,10 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 // Falls back to starting the tool with "Update" as its argument.
                 Lanuch();
             }
+            finally
+            {
+                pipeClient.Dispose();
+            }
         }
 
         private void Lanuch()
@@ -482,6 +486,15 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             LogDebug.Log.t("LiveUpdateChecker.MainWindow::Close()");
 
             base.Close();
+        }
+
+        /// <summary>
+        /// However the window closes, the static display event lets go of it.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            SystemEvents.DisplaySettingsChanged -= ScreenRotation;
+            base.OnClosed(e);
         }
         #endregion
 
