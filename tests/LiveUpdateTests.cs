@@ -72,13 +72,13 @@ namespace Alririo.CareCenter.Tests
     public class LiveUpdateManagerTests : LiveUpdateTest
     {
         private const string A = "00000000-0000-0000-0000-00000000000a", B = "00000000-0000-0000-0000-00000000000b",
-            C = "00000000-0000-0000-0000-00000000000c", D = "00000000-0000-0000-0000-00000000000d";
+            C = "00000000-0000-0000-0000-00000000000c", D = "00000000-0000-0000-0000-00000000000d", E = "00000000-0000-0000-0000-00000000000e";
 
         [Fact]
         public void CheckUpdates_FetchesBothManifests_AndSortsTheItemsByTheHistories()
         {
             WriteFixpacks(Path.Combine(Site, "FpManifest.xml"), Fixpack("FP-A", A, "MaxIgnoreTimes=\"3\""), Fixpack("FP-B", B), Fixpack("FP-C", C));
-            WriteFixpacks(Path.Combine(Site, "ApManifest.xml"), Fixpack("AP-D", D, "Status=\"IdleTorRebootR\""));
+            WriteFixpacks(Path.Combine(Site, "ApManifest.xml"), Fixpack("AP-D", D, "Status=\"IdleTorRebootR\""), Fixpack("AP-E", E, "Hidden=\"true\""));
             WriteFixpacks(Path.Combine(UpdaterEnvironment.LiveUpdateDirPath, "UpdateHistory.xml"), Fixpack("FP-B", B, "Status=\"INSTALLED\""));
             WriteFixpacks(Path.Combine(UpdaterEnvironment.LiveUpdateDirPath, "HiddenHistory.xml"), Fixpack("FP-C", C, "Hidden=\"true\""));
             LiveUpdateManager manager = new LiveUpdateManager();
@@ -86,7 +86,7 @@ namespace Alririo.CareCenter.Tests
 
             Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, e.GetErrorCode());
             Dictionary<string, UpdateItem> updates = Items(e.GetUpdates());
-            Assert.Equal(new[] { "AP-D", "FP-A", "FP-C" }, updates.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "AP-D", "AP-E", "FP-A", "FP-C" }, updates.Keys.OrderBy(k => k));
             Assert.Equal(new Guid(A), updates["FP-A"].Guid);
             Assert.Equal("Fix FP-A", updates["FP-A"].DisplayName);
             Assert.Equal("http://fp.example/FP-A.exe", updates["FP-A"].FPBRemoteFilePath);
@@ -95,6 +95,8 @@ namespace Alririo.CareCenter.Tests
             Assert.False(updates["FP-A"].IsHidden);
             Assert.Equal(UpdateItem.FixpackStatus.IdleTorRebootR, updates["AP-D"].FPStatus);
             Assert.True(updates["FP-C"].IsHidden);
+            // Every hidden update enters the hidden history, not just the first.
+            Assert.Equal(new[] { "AP-E", "FP-C" }, Items(manager.HiddenHistories).Keys.OrderBy(k => k));
             Assert.Equal(UpdateItem.FixpackStatus.INSTALLED, Items(manager.UpdateHistories)["FP-B"].FPStatus);
             Assert.True(UpdaterEnvironment.IsLastCheckStatusGood);
         }
@@ -113,7 +115,7 @@ namespace Alririo.CareCenter.Tests
         }
 
         [Fact]
-        public void CancelCheckUpdates_EndsARunningCheck()
+        public void CancelCheckUpdates_EndsARunningCheck_WithoutReportingSuccess()
         {
             using (LocalHttpServer slow = new LocalHttpServer(r => new HttpAnswer { Body = new byte[30 * 1024], Pause = 1000 }))
             {
@@ -127,9 +129,10 @@ namespace Alririo.CareCenter.Tests
 
                 DateTime start = DateTime.Now.AddSeconds(-1);
                 manager.CancelCheckUpdates();
-                Assert.True(completed.Wait(5000));
-                Assert.Equal(0, result.GetUpdates().Count);
+                // The check is stamped when it ends; a completion event would have come before.
                 Assert.True(Machine.WaitUntil(() => UpdaterEnvironment.LastUpdateTime >= start));
+                Assert.False(completed.IsSet);
+                Assert.Null(result);
             }
         }
 

@@ -251,6 +251,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 }
             }
             LogDebug.Log.d("LiveUpdater.Launcher::Worker(): Process finished.(" + _p.StartInfo.FileName + ")");
+            _p.Close();
             jobMutex.ReleaseMutex();
         }
     }

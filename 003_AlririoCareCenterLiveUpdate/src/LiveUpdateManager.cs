@@ -104,10 +104,11 @@ namespace Alririo.CareCenter.LiveUpdate
                         {
                             _hiddenHistory.Update(de.Key, de.Value);
                         }
-                        break;
                     }
                 }
             }
+            // _updates is taken before _hiddenHistory, as above, so two readers can't deadlock.
+            lock (_updates)
             lock (_hiddenHistory)
             {
                 foreach (System.Collections.DictionaryEntry de in _hiddenHistory)
@@ -230,6 +231,10 @@ namespace Alririo.CareCenter.LiveUpdate
                         _updates.Update(work.Key, work.Value);
                     }
                 }
+                if (_checkUpdatesCompleted != null)
+                {
+                    _checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, this.Updates));
+                }
             }
             catch (System.Exception ex)
             {
@@ -241,11 +246,6 @@ namespace Alririo.CareCenter.LiveUpdate
             }
             finally
             {
-                if (_checkUpdatesCompleted != null)
-                {
-                        _checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, this.Updates));
-                }
-
                 UpdaterEnvironment.LastUpdateTime = DateTime.Now;
             }
             _checkMutex.ReleaseMutex();

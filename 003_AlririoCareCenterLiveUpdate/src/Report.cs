@@ -151,6 +151,7 @@ namespace Alririo.CareCenter.LiveUpdate
             SendReport();
             //release the lock.
             WriteMutex.ReleaseMutex();
+            WriteMutex.Close();
         }
 
         /// <summary>
@@ -170,7 +171,7 @@ namespace Alririo.CareCenter.LiveUpdate
                         return;
 
                     string szXmlFileHash = string.Empty;
-                    byte[] hash = GetStringSHA1HashCode("");
+                    byte[] hash = GetStringSHA1HashCode(File.ReadAllText(UpdaterEnvironment.ReportLocalPath));
                     foreach (byte b in hash)
                     {
                         szXmlFileHash += String.Format("{0:X2}", b);
@@ -330,6 +331,8 @@ namespace Alririo.CareCenter.LiveUpdate
                     szVer = regKey32.GetValue("DisplayVersion") as String;
                 else
                     szVer = regKey64.GetValue("DisplayVersion") as String;
+                regKey32?.Close();
+                regKey64?.Close();
             }
             catch (Exception)
             {
@@ -453,6 +456,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 HttpWResponse.Close();
                 HttpWResponse = null;
                 WriteMutex.ReleaseMutex();
+                WriteMutex.Close();
                 return;
             }
 
@@ -471,6 +475,7 @@ namespace Alririo.CareCenter.LiveUpdate
                     HttpWResponse.Close();
 
                 WriteMutex.ReleaseMutex();
+                WriteMutex.Close();
                 return;
             }
             catch (NotSupportedException e)
@@ -480,15 +485,18 @@ namespace Alririo.CareCenter.LiveUpdate
                     HttpWResponse.Close();
 
                 WriteMutex.ReleaseMutex();
+                WriteMutex.Close();
                 return;
             }
             catch (WebException e)
             {
                 Log.d("LiveUpdater.Report::ReadCallback()", e);
+                e.Response?.Close();
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
                 WriteMutex.ReleaseMutex();
+                WriteMutex.Close();
                 return;
             }
 
@@ -519,6 +527,7 @@ namespace Alririo.CareCenter.LiveUpdate
             }
 
             WriteMutex.ReleaseMutex();
+            WriteMutex.Close();
         }
     }//end class Report
 

@@ -2,7 +2,8 @@
 // machine. Started with a folder and a port (UpdateServer.exe FOLDER PORT), it listens on
 // 127.0.0.1: a GET answers the folder's file of that path (the manifests); a POST is a result report:
 // the body is saved under FOLDER/reports/, and the answer is 200 with header ALURC 0 when the
-// User-Agent and Alririo digests, recomputed from the headers (SN and RT included), match, else 1.
+// User-Agent and Alririo digests, recomputed from the headers (SN and RT included), match and the
+// Alririo header carries the body's SHA1, else 1.
 using System;
 using System.IO;
 using System.Net;
@@ -115,8 +116,10 @@ namespace Alririo.CareCenter.UpdateServer
             string sn = context.Request.Headers["SN"] ?? "";
             string rt = context.Request.Headers["RT"] ?? "";
             // The User-Agent ends in the digest of what comes before it plus "*ALU"; the Alririo
-            // header in the digest of what comes before it plus SN and RT.
-            bool good = EndsInDigest(userAgent, "*ALU") && EndsInDigest(alririo, sn + rt);
+            // header in the digest of what comes before it plus SN and RT. After its first
+            // character come the 40 hex digits of the body's SHA1.
+            bool good = EndsInDigest(userAgent, "*ALU") && EndsInDigest(alririo, sn + rt)
+                && alririo.Length > 41 && alririo.Substring(1, 40) == Hex(body, 20);
             context.Response.StatusCode = 200;
             context.Response.AddHeader("ALURC", good ? "0" : "1");
         }
@@ -126,13 +129,19 @@ namespace Alririo.CareCenter.UpdateServer
         {
             if (value.Length <= 10)
                 return false;
+            return value.EndsWith(Hex(value.Substring(0, value.Length - 10) + suffix, 5), StringComparison.Ordinal);
+        }
+
+        /// <summary>The first bytes of the SHA1 of the text's ASCII, in upper-case hex.</summary>
+        private static string Hex(string text, int bytes)
+        {
             byte[] digest;
             using (SHA1 sha1 = SHA1.Create())
-                digest = sha1.ComputeHash(Encoding.ASCII.GetBytes(value.Substring(0, value.Length - 10) + suffix));
-            StringBuilder expected = new StringBuilder();
-            for (int i = 0; i < 5; i++)
-                expected.Append(digest[i].ToString("X2"));
-            return value.EndsWith(expected.ToString(), StringComparison.Ordinal);
+                digest = sha1.ComputeHash(Encoding.ASCII.GetBytes(text));
+            StringBuilder hex = new StringBuilder();
+            for (int i = 0; i < bytes; i++)
+                hex.Append(digest[i].ToString("X2"));
+            return hex.ToString();
         }
     }
 }
