@@ -77,6 +77,7 @@ namespace Alririo.CareCenter.ACCUtilities
         private IntPtr deviceEventHandle;
         private bool _bFlag_AppUIThreadRegister;
         private Guid _TargetDeviceGuid;
+        private System.Windows.Interop.HwndSource _source;
 
         #region Constructor
         public DeviceChangeDetector(Guid Target_DeviceGuid)
@@ -110,7 +111,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 _DevBroadcastObjectPtr = Marshal.AllocHGlobal(_objDevBroadcastObject_size);
                 Marshal.StructureToPtr(_DevBroadcastObject, _DevBroadcastObjectPtr, true);
 
-                System.Windows.Interop.HwndSource _source = System.Windows.PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow) as System.Windows.Interop.HwndSource;
+                _source = System.Windows.PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow) as System.Windows.Interop.HwndSource;
                 _source.AddHook(ParserWinProcMessageWPF);
 
                 if(_DevClassGuid != Guid.Empty)
@@ -161,7 +162,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     }
                 }
                 deviceEventHandle = IntPtr.Zero;
-                (System.Windows.PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow) as System.Windows.Interop.HwndSource)?.RemoveHook(ParserWinProcMessageWPF);
+                _source?.RemoveHook(ParserWinProcMessageWPF);
             }
             catch(Exception _ex)
             {
