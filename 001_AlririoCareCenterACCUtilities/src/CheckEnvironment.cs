@@ -176,9 +176,8 @@ namespace Alririo.CareCenter.ACCUtilities
                 {
                     try
                     {
-                        ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                        ManagementObjectCollection objMOC = objMOS.Get();
-
+                        using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem"))
+                        using (ManagementObjectCollection objMOC = objMOS.Get())
                         foreach (ManagementObject objMO in objMOC)
                         {
                             // If there are several rows, the last one with a Manufacturer value
@@ -195,6 +194,7 @@ namespace Alririo.CareCenter.ACCUtilities
                                 brandName = "Alririo";
                                 Log.e("[Check WMI] Exception on read: Manufacturer", ex);
                             }
+                            objMO.Dispose();
                         }
                     }
                     catch (Exception ex)
@@ -353,9 +353,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     {
                         try
                         {
-                            ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                            ManagementObjectCollection objMOC = objMOS.Get();
-
+                            using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem"))
+                            using (ManagementObjectCollection objMOC = objMOS.Get())
                             foreach (ManagementObject objMO in objMOC)
                             {
                                 try
@@ -369,6 +368,7 @@ namespace Alririo.CareCenter.ACCUtilities
                                 {
                                     model_name = "";
                                 }
+                                objMO.Dispose();
                             }
                         }
                         catch (Exception ex)
@@ -470,9 +470,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     {
                         try
                         {
-                            ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                            ManagementObjectCollection objMOC = objMOS.Get();
-
+                            using (ManagementObjectSearcher objMOS = new ManagementObjectSearcher("select * from Win32_ComputerSystem"))
+                            using (ManagementObjectCollection objMOC = objMOS.Get())
                             foreach (ManagementObject objMO in objMOC)
                             {
                                 try
@@ -486,6 +485,7 @@ namespace Alririo.CareCenter.ACCUtilities
                                 {
                                     model_name = "";
                                 }
+                                objMO.Dispose();
                             }
                         }
                         catch (Exception ex)

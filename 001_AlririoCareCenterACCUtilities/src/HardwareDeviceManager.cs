@@ -309,14 +309,20 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// missing (null) property makes ToString throw, and each caller catches this.
         /// </summary>
         public static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref string strResult) {
-            foreach (ManagementObject mo in new ManagementObjectSearcher(strQueryLocation).Get()) {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
+            using (ManagementObjectCollection objects = searcher.Get())
+            foreach (ManagementObject mo in objects) {
                 strResult = mo[strQueryNode].ToString();
+                mo.Dispose();
             }
         }
 
         private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref string[] strResult) {
-            foreach (ManagementObject mo in new ManagementObjectSearcher(strQueryLocation).Get()) {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
+            using (ManagementObjectCollection objects = searcher.Get())
+            foreach (ManagementObject mo in objects) {
                 strResult = (string[])mo[strQueryNode];
+                mo.Dispose();
             }
         }
 
@@ -326,8 +332,11 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// at zero.
         /// </summary>
         private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref ulong strResult) {
-            foreach (ManagementObject mo in new ManagementObjectSearcher(strQueryLocation).Get()) {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
+            using (ManagementObjectCollection objects = searcher.Get())
+            foreach (ManagementObject mo in objects) {
                 strResult += (ulong)mo[strQueryNode];
+                mo.Dispose();
             }
         }
 
@@ -336,13 +345,16 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// so the list stays the same length as the object set.
         /// </summary>
         private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref List<string> strResult) {
-            foreach (ManagementObject mo in new ManagementObjectSearcher(strQueryLocation).Get()) {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
+            using (ManagementObjectCollection objects = searcher.Get())
+            foreach (ManagementObject mo in objects) {
                 try {
                     strResult.Add(mo[strQueryNode].ToString());
                 }
                 catch {
                     strResult.Add(" ");
                 }
+                mo.Dispose();
             }
         }
 
@@ -351,8 +363,11 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// Entries read before that remain in the list.
         /// </summary>
         private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref List<ulong> strResult) {
-            foreach (ManagementObject mo in new ManagementObjectSearcher(strQueryLocation).Get()) {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
+            using (ManagementObjectCollection objects = searcher.Get())
+            foreach (ManagementObject mo in objects) {
                 strResult.Add((ulong)mo[strQueryNode]);
+                mo.Dispose();
             }
         }
 

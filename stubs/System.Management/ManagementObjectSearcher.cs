@@ -43,7 +43,7 @@ namespace System.Management
         public string QueryString { get; private set; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public const string DataFileVariable = "WMI_DATA_FILE";
         private readonly string _scope;
@@ -78,6 +78,8 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
+
+        public void Dispose() { }
 
         private static string NormalizeNamespace(string path)
         {
