@@ -103,19 +103,19 @@ namespace Alririo.CareCenter.ACCUtilities
             IntPtr hdc = GetDC(IntPtr.Zero);
             double dpi = GetDeviceCaps(hdc, LOGPIXELSX);
             ReleaseDC(IntPtr.Zero, hdc);
-            int itest = 96;
+            int iDpiStep = 96;
             if (dpi <= 96)
-                itest = 96;
+                iDpiStep = 96;
             else if (dpi <= 120 && dpi > 96)
-                itest = 120;
+                iDpiStep = 120;
             else if (dpi <= 144 && dpi > 120)
-                itest = 144;
+                iDpiStep = 144;
             else if (dpi <= 192 && dpi > 144)
-                itest = 192;
+                iDpiStep = 192;
             else
-                itest = 192;
+                iDpiStep = 192;
 
-            return itest;
+            return iDpiStep;
         }
 
         /// <summary>
@@ -561,15 +561,14 @@ namespace Alririo.CareCenter.ACCUtilities
 
         public string GetAppVersion()
         {
-            // Consumer and commercial builds are installed under different uninstall GUIDs. These
-            // match the keys in CommDef.
+            // Consumer and commercial builds are installed under different uninstall GUIDs.
             ModelType type = Instance.CheckModelType();
 
-            string AppName = "{1AF41E84-3408-499A-8C93-8891F0612719}";
+            string AppName = CommDef.ACCUninstallKey;
             if (type == ModelType.ModelTypeConsumer)
-                AppName = "{1AF41E84-3408-499A-8C93-8891F0612719}";
+                AppName = CommDef.ACCUninstallKey;
             else
-                AppName = "{557DCAFF-968C-4681-856C-474C486B0F25}";
+                AppName = CommDef.ACtCUninstallKey;
 
             string sVersion = string.Empty;
             object sValue = null;
@@ -588,9 +587,8 @@ namespace Alririo.CareCenter.ACCUtilities
         
             if (sValue == null)
             {
-                string PathOfLocalMachine1 = "HKEY_LOCAL_MACHINE";
                 string AppNameRegKey1 = string.Format(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0}", AppName);
-                String keypath1 = PathOfLocalMachine1 + "\\" + AppNameRegKey1;
+                String keypath1 = PathOfLocalMachine + "\\" + AppNameRegKey1;
 
                 sValue = Microsoft.Win32.Registry.GetValue(keypath1, "DisplayVersion", null);
                 if (sValue != null)

@@ -97,7 +97,7 @@ namespace Alririo.CareCenter.ACCUtilities
         public static int RunCommand(string command, bool createNoWindow = true, string workingDirectory = null, ProcessCallback callback = null)
         {
             if(string.IsNullOrWhiteSpace(command)) { throw new ArgumentNullException("command", "Please specify 'command'."); }
-            return RunProcess("cmd.exe", $"/C {command}", createNoWindow, false, workingDirectory, callback);
+            return RunProcess(CommDef.COMMAND, $"/C {command}", createNoWindow, false, workingDirectory, callback);
         }
 
         /// <summary>

@@ -55,8 +55,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     //NV NC add: Get instance for device change
                     if(!_dicDeviceChange.ContainsKey(Target_DeviceGuid))
                     {
-                        DeviceChangeDetector pTemp = new DeviceChangeDetector(Target_DeviceGuid);
-                        _dicDeviceChange.Add(Target_DeviceGuid, pTemp);
+                        _dicDeviceChange.Add(Target_DeviceGuid, new DeviceChangeDetector(Target_DeviceGuid));
                     }
                 }
             }
@@ -105,7 +104,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
                 int _objDevBroadcastObject_size = Marshal.SizeOf(_DevBroadcastObject);
                 _DevBroadcastObject.dbcc_size = _objDevBroadcastObject_size;
-                _DevBroadcastObject.dbcc_devicetype = 5;
+                _DevBroadcastObject.dbcc_devicetype = (int)Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE;
                 _DevBroadcastObject.dbcc_classguid = _DevClassGuid;
 
                 _DevBroadcastObjectPtr = Marshal.AllocHGlobal(_objDevBroadcastObject_size);
@@ -125,8 +124,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 bResult = (deviceEventHandle != IntPtr.Zero);
                 if(bResult == false)
                 {
-                    long lastError = 0;
-                    lastError = Marshal.GetLastWin32Error();
+                    long lastError = Marshal.GetLastWin32Error();
 
                     LogDebug.Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): Failed to register device notification => ErrorCode = 0x" + lastError.ToString("X"));
 
@@ -155,8 +153,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
                     if(bResult == false)
                     {
-                        long LastError = 0;
-                        LastError = Marshal.GetLastWin32Error();
+                        long LastError = Marshal.GetLastWin32Error();
                         LogDebug.Log.e("[DeviceChangeDetector] UnRegisterDeviceChange(): Failed to UnRegister => ErrorCode = 0x" + LastError.ToString("X"));
 
                     }
