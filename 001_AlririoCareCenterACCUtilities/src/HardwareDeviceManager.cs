@@ -331,11 +331,11 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// installed memory is the sum of each module's capacity. The caller must start the total
         /// at zero.
         /// </summary>
-        private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref ulong strResult) {
+        private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref ulong ulResult) {
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
             using (ManagementObjectCollection objects = searcher.Get())
             foreach (ManagementObject mo in objects) {
-                strResult += (ulong)mo[strQueryNode];
+                ulResult += (ulong)mo[strQueryNode];
                 mo.Dispose();
             }
         }
@@ -362,11 +362,11 @@ namespace Alririo.CareCenter.ACCUtilities {
         /// No null guard here: a null property makes the cast throw and aborts the whole query.
         /// Entries read before that remain in the list.
         /// </summary>
-        private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref List<ulong> strResult) {
+        private static void Get_WMI_Info (string strQueryLocation, string strQueryNode, ref List<ulong> lstResult) {
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation))
             using (ManagementObjectCollection objects = searcher.Get())
             foreach (ManagementObject mo in objects) {
-                strResult.Add((ulong)mo[strQueryNode]);
+                lstResult.Add((ulong)mo[strQueryNode]);
                 mo.Dispose();
             }
         }
@@ -479,7 +479,7 @@ namespace Alririo.CareCenter.ACCUtilities {
         }
 
         private static ulong GetQWord (SMBIOSStructure structure, int offset) {
-            return (ulong)GetByteValue(structure, offset, 8);
+            return GetByteValue(structure, offset, 8);
         }
         #endregion
 
@@ -568,7 +568,7 @@ namespace Alririo.CareCenter.ACCUtilities {
 
                         // If the type value of "127" (End-of-Table) has been found, then
                         // stop scanning for structure information.
-                        if (type == 127) {
+                        if ((SMBIOSTYPE)type == SMBIOSTYPE.TYPE127) {
                             break;
                         }
 
@@ -592,8 +592,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 // but left unread.
                 if (HardwareDeviceManager.smbiosStructures.Count > 0) {
                     for (int i = 0; i < smbiosStructures.Count; i++) {
-                        SMBIOSTYPE temptype = smbiosStructures[i].Type;
-                        switch (temptype) {
+                        switch (smbiosStructures[i].Type) {
                             case SMBIOSTYPE.TYPE017:
                                 ParseMemoryDevice(smbiosStructures[i]);
                                 break;
@@ -696,7 +695,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                     Machine_BarcodeTime = "0" + Machine_BarcodeTime;
                 }
 
-                int intchar = (int)Char.ToUpper(Machine_BarcodeChar);
+                int intchar = Char.ToUpper(Machine_BarcodeChar);
                 if (intchar >= 48 && intchar <= 57) {
                     intchar -= 48;
                 }
@@ -729,7 +728,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                         List<string> lstrHardDrivemodel = new List<string>();
                         List<string> lstrHardDriveinterfaceType = new List<string>();
                         List<string> lstrHardDriveSN = new List<string>();
-                        List<ulong> lstrHardDriveSize = new List<ulong>();
+                        List<ulong> lstHardDriveSize = new List<ulong>();
 
                         #region Name
                         try {
@@ -749,7 +748,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                         #endregion
                         #region Size
                         try {
-                            HardwareDeviceManager.Get_WMI_Info(@"select * from Win32_DiskDrive where (MediaType != NULL)", "Size", ref lstrHardDriveSize);
+                            HardwareDeviceManager.Get_WMI_Info(@"select * from Win32_DiskDrive where (MediaType != NULL)", "Size", ref lstHardDriveSize);
                         }
                         catch {
                             LogDebug.Log.e("[ACCUtilities] Hard drive Size Get Error");
@@ -767,10 +766,9 @@ namespace Alririo.CareCenter.ACCUtilities {
                         _pReadWriteIni.GetIni("SpecialHWName", "HWName", ReadWriteIni.IniLocation.Programdata);
 
                         for (int i = 0; i < lstrHardDrivemodel.Count; i++) {
-                            decimal dResult = new decimal(0);
                             // Bytes to GiB, rounded to 2 places. Example: 500107862016 bytes /
                             // 1073741824 is about 465.76, shown as "465.76GB".
-                            dResult = Math.Round((decimal)lstrHardDriveSize[i] / new decimal(1024 * 1024 * 1024), 2);
+                            decimal dResult = Math.Round((decimal)lstHardDriveSize[i] / new decimal(1024 * 1024 * 1024), 2);
                             String _strHDDSize = dResult + "GB";
                             // Without showType, the model name also fills the type field, through
                             // the four-argument constructor.
@@ -913,17 +911,16 @@ namespace Alririo.CareCenter.ACCUtilities {
                         SelectQuery sQuery = new SelectQuery("Win32_NetworkAdapterConfiguration");
                         ManagementObjectSearcher searcher = new ManagementObjectSearcher(sQuery);
 
-                        SelectQuery sQuery1 = new SelectQuery("Win32_NetworkAdapter");
-                        ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(sQuery1);
+                        SelectQuery adapterQuery = new SelectQuery("Win32_NetworkAdapter");
+                        ManagementObjectSearcher adapterSearcher = new ManagementObjectSearcher(adapterQuery);
 
                         List<uint> lstrIndex = new List<uint>();
                         // Turns each cached adapter name into its WMI Index. If two adapters share
                         // a name, both indexes are added.
-                        foreach (String str1 in lstrNetwork_adapter) {
-                            foreach (ManagementObject obj1 in searcher1.Get()) {
-                                string tstr = obj1["Name"].ToString();
-                                if (str1 == tstr) {
-                                    lstrIndex.Add((UInt32)obj1["Index"]);
+                        foreach (String strAdapterName in lstrNetwork_adapter) {
+                            foreach (ManagementObject adapter in adapterSearcher.Get()) {
+                                if (strAdapterName == adapter["Name"].ToString()) {
+                                    lstrIndex.Add((UInt32)adapter["Index"]);
                                 }
                             }
                         }
@@ -937,21 +934,21 @@ namespace Alririo.CareCenter.ACCUtilities {
                                 // links an adapter to its addresses.
                                 if (u == u32Index) {
                                     String[] ipAddress = (String[])obj["IPAddress"];
-                                    String uiMACAddress = (String)obj["MACAddress"];
+                                    String strMACAddress = (String)obj["MACAddress"];
 
                                     if (ipAddress != null) {
                                         int counter = 0;
-                                        foreach (String str2 in ipAddress) {
+                                        foreach (String strAddress in ipAddress) {
                                             // With a single address, a colon marks it as IPv6;
                                             // otherwise it is IPv4.
-                                            if (ipAddress.Count() == 1) {
-                                                if (str2.IndexOf(":") != -1) {
-                                                    lstrIPv6.Add(str2);
-                                                    strIPv6 = str2;
+                                            if (ipAddress.Length == 1) {
+                                                if (strAddress.IndexOf(":") != -1) {
+                                                    lstrIPv6.Add(strAddress);
+                                                    strIPv6 = strAddress;
                                                     break;
                                                 }
-                                                lstrIPv4.Add(str2);
-                                                strIPv4 = str2;
+                                                lstrIPv4.Add(strAddress);
+                                                strIPv4 = strAddress;
                                                 break;
                                             }
 
@@ -959,13 +956,13 @@ namespace Alririo.CareCenter.ACCUtilities {
                                             // as well. So an adapter can add several entries to
                                             // either list, and the lists need not line up
                                             // one-to-one with the MAC list.
-                                            if (str2.IndexOf(":") == -1) {
-                                                lstrIPv4.Add(str2);
-                                                strIPv4 = str2;
+                                            if (strAddress.IndexOf(":") == -1) {
+                                                lstrIPv4.Add(strAddress);
+                                                strIPv4 = strAddress;
                                             }
                                             else {
-                                                lstrIPv6.Add(str2);
-                                                strIPv6 = str2;
+                                                lstrIPv6.Add(strAddress);
+                                                strIPv6 = strAddress;
                                             }
                                             counter++;
                                         }
@@ -986,8 +983,8 @@ namespace Alririo.CareCenter.ACCUtilities {
                                         lstrIPv6.Add(str_disconnect);
                                     }
 
-                                    if (uiMACAddress != null) {
-                                        lstrMAC.Add(uiMACAddress);
+                                    if (strMACAddress != null) {
+                                        lstrMAC.Add(strMACAddress);
                                         // Stops after the first configuration row that matches
                                         // this Index.
                                         break;
@@ -1198,14 +1195,14 @@ namespace Alririo.CareCenter.ACCUtilities {
         public static List<MySystemInfoStructure> GetSystemInfoList (bool ChangeDevice = false, bool ChangeODDDevice = false, bool ChangeNIC = false) {
             List<MySystemInfoStructure> KnowMySystemInfo = new List<MySystemInfoStructure>();
             string str_SystemName = string.Empty; //OS version
-            string str_CPUPath = string.Empty; //CPU path
+            string str_CPUName = string.Empty; //CPU name
             string _strDDR = string.Empty; //memory size
             string _strBIOSVersion = string.Empty; //BIOS version
-            List<string> readMEDIA_vendor = new List<string>(8);
-            List<string> readstr_KEYBOARD = new List<string>(8);
+            List<string> lstrAudioDevice = new List<string>(8);
+            List<string> lstrGraphicsDevice = new List<string>(8);
             // Collects hardware classes whose query failed; these are filled from the INI file at
             // the end.
-            List<string> list_str0 = new List<string>();
+            List<string> lstrFailedClass = new List<string>();
             try {
                 HardwareDeviceManager.GetModelName(ref HardwareDeviceManager._strModelName);
                 KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Machine.ToString(), DeviceName.ModelName.ToString(), HardwareDeviceManager._strModelName));
@@ -1257,12 +1254,12 @@ namespace Alririo.CareCenter.ACCUtilities {
             catch {
                 LogDebug.Log.e("[ACCUtilities] OperatingSystem Name Get Error");
             }
-            //write cpu path
+            //write cpu name
             try {
-                HardwareDeviceManager.Get_WMI_Info(@"SELECT Name FROM Win32_Processor", "Name", ref str_CPUPath);
+                HardwareDeviceManager.Get_WMI_Info(@"SELECT Name FROM Win32_Processor", "Name", ref str_CPUName);
 
-                KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.System.ToString(), DeviceName.Processor.ToString(), str_CPUPath));
-                LogDebug.Log.i("[ACCUtilities] CPU Name : " + str_CPUPath);
+                KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.System.ToString(), DeviceName.Processor.ToString(), str_CPUName));
+                LogDebug.Log.i("[ACCUtilities] CPU Name : " + str_CPUName);
             }
             catch {
                 LogDebug.Log.e("[ACCUtilities] CPU Name Get Error");
@@ -1283,16 +1280,16 @@ namespace Alririo.CareCenter.ACCUtilities {
             }
             //write graphics device
             try {
-                HardwareDeviceManager.Get_WMI_Info(@"SELECT * FROM Win32_VideoController", "Description", ref readstr_KEYBOARD);
+                HardwareDeviceManager.Get_WMI_Info(@"SELECT * FROM Win32_VideoController", "Description", ref lstrGraphicsDevice);
                 int iGraphics_Count = 0;
-                readstr_KEYBOARD.ForEach((string strName) => {
+                lstrGraphicsDevice.ForEach((string strName) => {
                     iGraphics_Count++;
                     KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.GraphicsDevice.ToString(), strName));
                     LogDebug.Log.i("[ACCUtilities] Graphics Device Name " + iGraphics_Count.ToString() + " :" + strName);
                 });
             }
             catch {
-                list_str0.Add("Display");
+                lstrFailedClass.Add("Display");
                 LogDebug.Log.e("[ACCUtilities] Graphics Device Name Get Error");
             }
 
@@ -1312,7 +1309,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 });
             }
             catch {
-                list_str0.Add("Net");
+                lstrFailedClass.Add("Net");
                 LogDebug.Log.e("[ACCUtilities] Network adapter Name Get Error");
             }
 
@@ -1331,7 +1328,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 });
             }
             catch {
-                list_str0.Add("ODD");
+                lstrFailedClass.Add("ODD");
                 LogDebug.Log.e("[ACCUtilities] ODD Name Get Error");
             }
 
@@ -1342,7 +1339,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 LogDebug.Log.i("[ACCUtilities] CPU Core  :" + HardwareDeviceManager._CPUCore);
             }
             catch {
-                list_str0.Add("CPUCore");
+                lstrFailedClass.Add("CPUCore");
                 LogDebug.Log.e("[ACCUtilities] CPU Core Get Error");
             }
             //write CPU Cache size
@@ -1351,14 +1348,14 @@ namespace Alririo.CareCenter.ACCUtilities {
                 KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.CPUCacheL1.ToString(), HardwareDeviceManager._CPUCacheL1));
             }
             catch {
-                list_str0.Add("CPUCore");
+                lstrFailedClass.Add("CPUCore");
             }
             try {
                 HardwareDeviceManager.GetCPUCacheL2(ref HardwareDeviceManager._CPUCacheL2);
                 KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.CPUCacheL2.ToString(), HardwareDeviceManager._CPUCacheL2));
             }
             catch {
-                list_str0.Add("CPUCore");
+                lstrFailedClass.Add("CPUCore");
             }
 
             //write memory type
@@ -1368,7 +1365,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 LogDebug.Log.i("[ACCUtilities] Memory Type  :" + HardwareDeviceManager._MemoryType);
             }
             catch {
-                list_str0.Add("MemoryType");
+                lstrFailedClass.Add("MemoryType");
                 LogDebug.Log.e("[ACCUtilities] Memory Type Get Error");
             }
 
@@ -1379,7 +1376,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 LogDebug.Log.i("[ACCUtilities] UUID  :" + HardwareDeviceManager._strUUID);
             }
             catch {
-                list_str0.Add("UUID");
+                lstrFailedClass.Add("UUID");
                 LogDebug.Log.e("[ACCUtilities] UUID Get Error");
             }
             #endregion
@@ -1391,7 +1388,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 LogDebug.Log.i("[ACCUtilities] BIOS release Date  :" + strBiosDate);
             }
             catch {
-                list_str0.Add("BIOSDate");
+                lstrFailedClass.Add("BIOSDate");
                 LogDebug.Log.e("[ACCUtilities] BIOS Date Get Error");
             }
             #endregion
@@ -1411,7 +1408,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 LogDebug.Log.i("[ACCUtilities] Computer Name Date  :" + HardwareDeviceManager._strComputerName);
             }
             catch {
-                list_str0.Add(" ComputerName");
+                lstrFailedClass.Add(" ComputerName");
                 LogDebug.Log.e("[ACCUtilities]  Computer Name Get Error");
             }
             try {
@@ -1432,14 +1429,14 @@ namespace Alririo.CareCenter.ACCUtilities {
                     }
 
                     catch {
-                        list_str0.Add("Domain");
+                        lstrFailedClass.Add("Domain");
                         LogDebug.Log.e("[ACCUtilities]  Domain Get Error");
                     }
                 }
                 LogDebug.Log.i("[ACCUtilities] WorkGroup  :" + HardwareDeviceManager._strWorkGroup);
             }
             catch {
-                list_str0.Add("WorkGroup");
+                lstrFailedClass.Add("WorkGroup");
                 LogDebug.Log.e("[ACCUtilities]  WorkGroup Get Error");
             }
             #endregion
@@ -1490,12 +1487,12 @@ namespace Alririo.CareCenter.ACCUtilities {
 
                 for (int i = 0; i < HardwareDeviceManager.dHardDriveInfo.Count; i++) {
                     // Built only for the log line.
-                    String g_iHDName = (dHardDriveInfo[i].HardDriveSize).ToString() + ", " + (dHardDriveInfo[i].HardDeviceName).ToString() + ", " + (dHardDriveInfo[i].HardDriveType).ToString();
-                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDrive.ToString(), dHardDriveInfo[i].HardDeviceName.ToString()));
+                    String strHDName = dHardDriveInfo[i].HardDriveSize + ", " + dHardDriveInfo[i].HardDeviceName + ", " + dHardDriveInfo[i].HardDriveType;
+                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDrive.ToString(), dHardDriveInfo[i].HardDeviceName));
                     // This row carries the drive serial number under the HardDriveType label.
-                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDriveType.ToString(), dHardDriveInfo[i].HardDriveSN.ToString()));
-                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDriveSize.ToString(), dHardDriveInfo[i].HardDriveSize.ToString()));
-                    LogDebug.Log.i("[ACCUtilities] Hard Device Name " + i.ToString() + " :" + g_iHDName);
+                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDriveType.ToString(), dHardDriveInfo[i].HardDriveSN));
+                    KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.HardDriveSize.ToString(), dHardDriveInfo[i].HardDriveSize));
+                    LogDebug.Log.i("[ACCUtilities] Hard Device Name " + i.ToString() + " :" + strHDName);
                 }
             }
             catch {
@@ -1505,9 +1502,9 @@ namespace Alririo.CareCenter.ACCUtilities {
 
             #region write Audio device
             try {
-                Get_WMI_Info(@"SELECT * FROM Win32_SoundDevice", "Name", ref readMEDIA_vendor);
+                Get_WMI_Info(@"SELECT * FROM Win32_SoundDevice", "Name", ref lstrAudioDevice);
                 int iAudio_Count = 0;
-                readMEDIA_vendor.ForEach((string strName) => {
+                lstrAudioDevice.ForEach((string strName) => {
                     string strTest = strName.ToUpper();
                     // Entries whose name contains "VIRTUAL" in any case are left out.
                     if (strTest.IndexOf("VIRTUAL") == -1) {
@@ -1518,7 +1515,7 @@ namespace Alririo.CareCenter.ACCUtilities {
                 });
             }
             catch {
-                list_str0.Add("MEDIA");
+                lstrFailedClass.Add("MEDIA");
                 LogDebug.Log.e("[ACCUtilities] Audio Device Name Get Error");
             }
             #endregion
@@ -1579,19 +1576,18 @@ namespace Alririo.CareCenter.ACCUtilities {
             // hardware list, and a device is shown only if its ID has a key under that class in
             // the INI file. Only Display, Net and MEDIA produce rows; the other failed classes are
             // looked up but add nothing.
-            if (list_str0.Count > 0) {
+            if (lstrFailedClass.Count > 0) {
                 HardwareDeviceManager._pHWInformation = new HWInformation();
-                List<HWInformation.HardWareInfo> arlHWInfo = new List<HWInformation.HardWareInfo>();
-                arlHWInfo = HardwareDeviceManager._pHWInformation.BuildLocalHWInfo();
+                List<HWInformation.HardWareInfo> arlHWInfo = HardwareDeviceManager._pHWInformation.BuildLocalHWInfo();
 
                 foreach (HWInformation.HardWareInfo hwInfo in arlHWInfo) {
-                    foreach (string str in list_str0) {
+                    foreach (string str in lstrFailedClass) {
                         if (string.Compare(hwInfo.HWClass, str) == 0) {
                             StringBuilder returnvalue = new StringBuilder(255);
-                            String _pReadWriteIni_path = @"C:\OEM\CareCenter\Machine_infomation.ini";
+                            String strMachineInfoIniPath = @"C:\OEM\CareCenter\Machine_infomation.ini";
                             // "Error" is the default that comes back when the key is missing, so
                             // any other value counts as present.
-                            GetPrivateProfileString(str, hwInfo.HWID, "Error", returnvalue, 255, _pReadWriteIni_path);
+                            GetPrivateProfileString(str, hwInfo.HWID, "Error", returnvalue, 255, strMachineInfoIniPath);
                             if (string.Compare(returnvalue.ToString(), "Error", true) != 0) {
                                 if (string.Compare(str, "Display", true) == 0) {
                                     KnowMySystemInfo.Add(new MySystemInfoStructure(DeviceType.Device.ToString(), DeviceName.GraphicsDevice.ToString(), hwInfo.HWDescr));
