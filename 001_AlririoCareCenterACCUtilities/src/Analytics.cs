@@ -98,7 +98,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
             // An empty table leaves the name and ID as empty strings. Send then posts with an
             // empty host, and domainhash returns "0".
-            if (ACCGAServer.Count() > 0)
+            if (ACCGAServer.Count > 0)
             {
                 i_Num = _pRandom.Next(ACCGAServer.Count);
                 _ACCServerName = ACCGAServer.ElementAt(i_Num).Key;
@@ -212,7 +212,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 cookies.Append("." + (int)(span_always.TotalSeconds));
                 cookies.Append("." + (int)(span_always.TotalSeconds));
 
-                cookies.Append("." + c_session); ;
+                cookies.Append("." + c_session);
                 cookies.Append(";+__utmz=" + c_domain_hash);
                 cookies.Append("." + (int)(span_always.TotalSeconds));
                 cookies.Append("." + c_session);
@@ -286,28 +286,26 @@ namespace Alririo.CareCenter.ACCUtilities
         /// </summary>
         public string domainhash()
         {
-            string ADD;
             int nDomain;
-            int intheLen = 0;
+            int iHash = 0;
             int hash_g = 0;
 
             for (int i = s_utmhn.Length - 1; i >= 0; i--)
             {
-                ADD = charCodeAt(i, s_utmhn).ToString();
-                nDomain = int.Parse(ADD);
+                nDomain = charCodeAt(i, s_utmhn);
                 // Shifts left by 6 bits and keeps 28 bits, then adds c plus c shifted left by 14.
                 // Any high bits in 0xfe00000 are folded back down by shifting them right by 21 and
                 // XORing.
-                intheLen = (intheLen * (int)Math.Pow(2, 6) & 0xfffffff)
+                iHash = (iHash * (int)Math.Pow(2, 6) & 0xfffffff)
                     + nDomain + ((nDomain) * (int)Math.Pow(2, 14));
-                hash_g = intheLen & 0xfe00000;
+                hash_g = iHash & 0xfe00000;
                 if (hash_g != 0)
                 {
-                    intheLen = intheLen ^ hash_g / (int)Math.Pow(2, 21);
+                    iHash = iHash ^ hash_g / (int)Math.Pow(2, 21);
                 }
             }
 
-            return intheLen.ToString();
+            return iHash.ToString();
         }
 
         /// <summary>

@@ -87,16 +87,13 @@ namespace Alririo.CareCenter.ACCUtilities
                 request.ContentType = "text/xml; encoding='utf-8'";
 
                 System.Net.WebResponse response = request.GetResponse();
-                StreamReader sr = null;
-                string respone = string.Empty;
-
-                sr = new StreamReader(response.GetResponseStream());
-                respone = sr.ReadToEnd();
+                StreamReader sr = new StreamReader(response.GetResponseStream());
+                string strResponse = sr.ReadToEnd();
                 response.Close();
 
                 XmlDocument xmlWriteDoc = new XmlDocument();
                 xmlWriteDoc.XmlResolver = null;
-                xmlWriteDoc.LoadXml(respone);
+                xmlWriteDoc.LoadXml(strResponse);
 
                 xmlWriteDoc.Save(Config._strConfigLocation);
                 return true;
@@ -118,8 +115,8 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             if(File.Exists(_strFileLoc))
             {
-                string _strNodePter = string.Empty;
-                string _strNodeValue = string.Empty;
+                string _strIPNodePath = string.Empty;
+                string _strModelNodePath = string.Empty;
                 XmlDocument _objXMLDoc = new XmlDocument();
                 _objXMLDoc.XmlResolver = null;
                 try
@@ -132,8 +129,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     return;
                 }
 
-                _strNodePter = "AlririoCareCenter/NetworkPing/WebLink";
-                _strNodeValue = "AlririoCareCenter/GeneralUpdate/SupportModel";
+                _strIPNodePath = "AlririoCareCenter/NetworkPing/WebLink";
+                _strModelNodePath = "AlririoCareCenter/GeneralUpdate/SupportModel";
                 
                 //MDS - acquire lock here
                 lock (_pConfigLock)
@@ -143,8 +140,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     _lstModelList.Clear();
                     try
                     {
-                        XmlNodeList tempList = _objXMLDoc.SelectNodes(_strNodePter);
-                        if(!string.IsNullOrEmpty(_strNodePter))
+                        XmlNodeList tempList = _objXMLDoc.SelectNodes(_strIPNodePath);
+                        if(!string.IsNullOrEmpty(_strIPNodePath))
                             foreach(XmlNode _objNode in tempList)
                             {
                                 _lstIPConfigList.Add(_objNode.InnerText.Trim());
@@ -156,8 +153,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     }
                     try
                     {
-                        XmlNodeList tempList = _objXMLDoc.SelectNodes(_strNodeValue);
-                        if(!string.IsNullOrEmpty(_strNodeValue))
+                        XmlNodeList tempList = _objXMLDoc.SelectNodes(_strModelNodePath);
+                        if(!string.IsNullOrEmpty(_strModelNodePath))
                             foreach(XmlNode _objNode in tempList)
                             {
                                 _lstModelList.Add(_objNode.InnerText.Trim());

@@ -92,13 +92,13 @@ namespace Alririo.CareCenter.ACCUtilities
         }
 
         #region Public Function
-        public void CreateDownload(List<string> lURLs, string strlocalFolderPath, out string strDowloadJodGUID)
+        public void CreateDownload(List<string> lURLs, string strlocalFolderPath, out string strDownloadJobGUID)
         {
             // No job is created and the output is null when the URL list is empty or the folder is
             // exactly string.Empty. A null folder is not caught by this check.
             if (lURLs.Count == 0 || strlocalFolderPath == string.Empty)
             {
-                strDowloadJodGUID = null;
+                strDownloadJobGUID = null;
             }
             else
             {
@@ -110,7 +110,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     // The file goes into strlocalFolderPath, with or without a trailing separator.
                     // The file name comes from the last URL segment, so two URLs ending in the
                     // same name point to the same local file.
-                    BitsFileInfo bitsFileInfo = new BitsFileInfo(strURLPath, Path.Combine(strlocalFolderPath, Path.GetFileName(u.LocalPath)).ToString());
+                    BitsFileInfo bitsFileInfo = new BitsFileInfo(strURLPath, Path.Combine(strlocalFolderPath, Path.GetFileName(u.LocalPath)));
 
                     colFiles.Add(bitsFileInfo);
                 }
@@ -128,46 +128,46 @@ namespace Alririo.CareCenter.ACCUtilities
                 // the returned id.
                 m_lDownloaJobs.Add(bitsJob);
 
-                strDowloadJodGUID = bitsJob.JobId.ToString();
+                strDownloadJobGUID = bitsJob.JobId.ToString();
             }
         }
-        public void Resume(string strDowloadJodGUID)
+        public void Resume(string strDownloadJobGUID)
         {
             // GetJob returns null for an unknown id, and the call below then throws
             // NullReferenceException. The same applies to every id-based method.
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             bitsJob.Resume();
         }
-        public void Stop(string strDowloadJodGUID)
+        public void Stop(string strDownloadJobGUID)
         {
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             bitsJob.Suspend();
         }
-        public void Cancel(string strDowloadJodGUID)
+        public void Cancel(string strDownloadJobGUID)
         {
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             bitsJob.Cancel();
         }
-        public ulong GetJobBytesTransferred(string strDowloadJodGUID)
+        public ulong GetJobBytesTransferred(string strDownloadJobGUID)
         {
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             return bitsJob.Progress.BytesTransferred;
         }
-        public ulong GetJobBytesTotal(string strDowloadJodGUID)
+        public ulong GetJobBytesTotal(string strDownloadJobGUID)
         {
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             return bitsJob.Progress.BytesTotal;
         }
         #endregion
         #region Event Function
-        private BitsJob GetJob(string strDowloadJodGUID)
+        private BitsJob GetJob(string strDownloadJobGUID)
         {
             return m_lDownloaJobs.Find(
                 delegate(BitsJob bitsJob)
                 {
                     // The id is compared as text in Guid.ToString() form ("D" format, lowercase),
                     // so the caller must pass back exactly the string from CreateDownload.
-                    return bitsJob.JobId.ToString().Equals(strDowloadJodGUID);
+                    return bitsJob.JobId.ToString().Equals(strDownloadJobGUID);
                 }
              );
         }
@@ -201,7 +201,7 @@ namespace Alririo.CareCenter.ACCUtilities
         }
         #endregion
 
-        #region Refresh Dowload jod
+        #region Refresh Download job
         /// <summary>
         /// Replaces the tracked list with jobs from the BitsManager that is passed in, not the one
         /// created in InitFileDownload.
@@ -229,17 +229,17 @@ namespace Alririo.CareCenter.ACCUtilities
         }
         #endregion
         #region  Get Completed File
-        public List<string> GetJobFilesLocalPath(string strDowloadJodGUID)
+        public List<string> GetJobFilesLocalPath(string strDownloadJobGUID)
         {
-            List<string> m_lLocalFilesPath = new List<string>();
-            BitsJob bitsJob = GetJob(strDowloadJodGUID);
+            List<string> lstLocalFilesPath = new List<string>();
+            BitsJob bitsJob = GetJob(strDownloadJobGUID);
             RefreshJobFilesInfo(bitsJob);
             // Local names are listed whether or not the files have finished downloading.
             foreach (BitsFile bitsFile in bitsJob.Files)
             {
-                m_lLocalFilesPath.Add(bitsFile.LocalName);
+                lstLocalFilesPath.Add(bitsFile.LocalName);
             }
-            return m_lLocalFilesPath;
+            return lstLocalFilesPath;
         }
         #endregion
 
