@@ -12,7 +12,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
     {
         #region Constants
 
-        private const string INTANCEMUTEXGUID = "{B4CD9949-DE52-49E1-902C-C21ECE89F83B}";
+        private const string INSTANCEMUTEXGUID = "{B4CD9949-DE52-49E1-902C-C21ECE89F83B}";
 
         #endregion
 
@@ -35,7 +35,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             LoadResource();
             // A second copy exits here, before MainWindow is created, so it never checks for
             // updates or shows a notification.
-            if (!IsSingleInstance(INTANCEMUTEXGUID))
+            if (!IsSingleInstance(INSTANCEMUTEXGUID))
             {
                 LogDebug.Log.d("LiveUpdateChecker.App::App(): An instance of this application is already running.");
                 Environment.Exit(0);
@@ -94,7 +94,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
         {
             LogDebug.Log.t("LiveUpdateChecker.App::IsSingleInstance()");
 
-            _pSingleInstance = new SingleInstance(INTANCEMUTEXGUID);
+            _pSingleInstance = new SingleInstance(INSTANCEMUTEXGUID);
             return _pSingleInstance.IsSingleInstance;
         }
         #endregion        

@@ -125,9 +125,8 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 {
                     // This only records the event. handled stays false, so the message still gets
                     // default processing.
-                    Report report;
                     //When shutting down or rebooting, report FP-Status to ALRIRIO            
-                    report = new Report();
+                    Report report = new Report();
                     report.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "Shutdown/Reboot without closing notification"));
                 }
 
@@ -153,12 +152,10 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 int scrHeight = System.Windows.Forms.SystemInformation.PrimaryMonitorSize.Height;
 
                 // Get the active window. 
-                IntPtr forgroundHwnd = IntPtr.Zero;
-                IntPtr retValue = GetForegroundWindow();
-                forgroundHwnd = retValue;
+                IntPtr foregroundHwnd = GetForegroundWindow();
 
                 // Get the size of the active window.                    
-                if ((retValue != IntPtr.Zero) && (GetWindowRect(forgroundHwnd, out Rect rect)))
+                if ((foregroundHwnd != IntPtr.Zero) && (GetWindowRect(foregroundHwnd, out Rect rect)))
                 {
                     // Reached only when there is a foreground window and its rectangle could be
                     // read. Otherwise the Topmost default is kept.
@@ -232,8 +229,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                     _pLiveUpdateManager.CheckUpdatesCompleted += CheckUpdatesCompletedCallback;
                     _pLiveUpdateManager.CheckUpdates();
                                        
-                    Report report;
-                    report = new Report();
+                    Report report = new Report();
                     report.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "Auto-check updates"));
 
                 }
@@ -298,8 +294,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
 
                                 Visibility = Visibility.Visible;
 
-                                Report report;
-                                report = new Report();
+                                Report report = new Report();
                                 report.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "After showing notification"));
 
                             }
@@ -352,7 +347,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                     _td.Location = TextDecorationLocation.Underline;
                     // A dark grey underline, one font-recommended unit thick, marks the message as
                     // clickable.
-                    _td.Pen = new Pen(new SolidColorBrush(Color.FromArgb(255, (byte)64, (byte)64, (byte)64)), 1);
+                    _td.Pen = new Pen(new SolidColorBrush(Color.FromArgb(255, 64, 64, 64)), 1);
                     _td.PenThicknessUnit = TextDecorationUnit.FontRecommended;
                     _tdc.Add(_td);
                     tblk_NotificationMessage.TextDecorations = _tdc;
@@ -453,7 +448,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 LogDebug.Log.d("LiveUpdateChecker.MainWindow::SendMessage(): ACC doesn't exist. Launch ACC now.");
 
                 // Falls back to starting the tool with "Update" as its argument.
-                Lanuch();
+                Launch();
             }
             finally
             {
@@ -461,9 +456,9 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             }
         }
 
-        private void Lanuch()
+        private void Launch()
         {
-            LogDebug.Log.t("LiveUpdateChecker.MainWindow::Lanuch()");
+            LogDebug.Log.t("LiveUpdateChecker.MainWindow::Launch()");
 
             try
             {
@@ -474,7 +469,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             }
             catch (Exception ex)
             {
-                LogDebug.Log.e("LiveUpdateChecker.MainWindow::Lanuch()", ex);
+                LogDebug.Log.e("LiveUpdateChecker.MainWindow::Launch()", ex);
             }
         }
 
@@ -508,8 +503,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             {
                 // The click is reported first. The window then closes whether the pipe path or the
                 // launch path ran.
-                Report report;
-                report = new Report();
+                Report report = new Report();
                 report.AddFPToResult(new Result(string.Empty, string.Empty, "User behavior", string.Empty, "0", "Click notification message"));
 
                 SendMessage();
@@ -530,7 +524,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             {
                 //Get updates' info
                 List<string> pGuidString = new List<string>();
-                List<string> pObjcetId = new List<string>();
+                List<string> pObjectId = new List<string>();
                 List<string> pFpName = new List<string>();
 
                 // _pUpdates is set before the window becomes visible, so this loop only sees the
@@ -539,7 +533,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 {
                     UpdateItem ui = (UpdateItem)de.Value;
 
-                    pObjcetId.Add(ui.ObjectId);
+                    pObjectId.Add(ui.ObjectId);
                     pGuidString.Add(ui.Guid.ToString());
                     pFpName.Add(ui.DisplayName);
 
@@ -553,8 +547,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
 
                         if (ui.CurrentIgnoreTimes > ui.MaximumIgnoreTimes)
                         {
-                            Report report;
-                            report = new Report();
+                            Report report = new Report();
                             report.AddFPToResult(new Result(ui.ObjectId, ui.Guid.ToString(), ui.DisplayName, ui.FPBRemoteFilePath, "0", "user ignore the fixpack"));
 
                             ui.CurrentIgnoreTimes = 0;
@@ -566,7 +559,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 Report pReport = new Report();
                 // One summary report: ids, GUIDs and names are each comma-joined in the same
                 // order, followed by the update count.
-                pReport.AddFPToResult(new Result(String.Join(",", pObjcetId),
+                pReport.AddFPToResult(new Result(String.Join(",", pObjectId),
                                                  String.Join(",", pGuidString),
                                                  "User behavior",
                                                  String.Join(",", pFpName),
