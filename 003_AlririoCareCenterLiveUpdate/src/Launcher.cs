@@ -79,22 +79,21 @@ namespace Alririo.CareCenter.LiveUpdate
             LogDebug.Log.t("LiveUpdater.Launcher::VerifyFolderDSA()");
             try
             {
-                var tmpList = includedFiles;
-                Array.Sort(tmpList);
+                Array.Sort(includedFiles);
                 RIPEMD160 RIPEMD = RIPEMD160.Create();
                 ArrayList byteArray = new ArrayList();
-                for (int i = 0; i < tmpList.Length; i++)
+                for (int i = 0; i < includedFiles.Length; i++)
                 {
-                    if (!tmpList[i].Contains("fpex.xml"))
+                    if (!includedFiles[i].Contains("fpex.xml"))
                     {
-                        FileStream fs1 = new FileStream(tmpList[i], FileMode.Open, FileAccess.Read);
-                        fs1.Position = 0;
-                        byte[] hashValue = RIPEMD.ComputeHash(fs1);
+                        FileStream fs = new FileStream(includedFiles[i], FileMode.Open, FileAccess.Read);
+                        fs.Position = 0;
+                        byte[] hashValue = RIPEMD.ComputeHash(fs);
                         for (int j = 0; j < hashValue.LongLength; j++)
                         {
                             byteArray.Add(hashValue[j]);
                         }
-                        fs1.Close();
+                        fs.Close();
                     }
                 }
 
@@ -107,13 +106,12 @@ namespace Alririo.CareCenter.LiveUpdate
                 DSACryptoServiceProvider DSA = new DSACryptoServiceProvider(keySize);
                 DSASignatureFormatter DSAFormatter = new DSASignatureFormatter(DSA);
                 DSAFormatter.SetHashAlgorithm("SHA1");
-                StreamReader someURIStreamReaderPublickey = new StreamReader(new FileStream(UpdaterEnvironment.PublickeyLocalPath, FileMode.Open), System.Text.Encoding.ASCII);
-                string publickey = someURIStreamReaderPublickey.ReadToEnd();
-                someURIStreamReaderPublickey.Close();
+                StreamReader publickeyReader = new StreamReader(new FileStream(UpdaterEnvironment.PublickeyLocalPath, FileMode.Open), System.Text.Encoding.ASCII);
+                string publickey = publickeyReader.ReadToEnd();
+                publickeyReader.Close();
                 DSA.FromXmlString(publickey);
 
-                string tmp = cypher;
-                byte[] msgForVerify = Convert.FromBase64String(tmp);
+                byte[] msgForVerify = Convert.FromBase64String(cypher);
                 Array.Reverse(msgForVerify);
 
                 return DSA.VerifySignature(msgHashData, msgForVerify);

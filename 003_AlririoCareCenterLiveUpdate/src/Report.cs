@@ -229,7 +229,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 _szCurrentVersion = "ACC" + "_" + _szCurrentVersion;
             }
 
-            int nMax = Convert.ToInt32(0xFFFF);
+            int nMax = 0xFFFF;
             // Each value is 0 to 0xFFFE and always prints as 4 hex digits, so szRan64 is 8 hex
             // characters.
             string szRan1 = String.Format("{0:X4}", GetSecureRandom(nMax));
@@ -247,19 +247,15 @@ namespace Alririo.CareCenter.LiveUpdate
             }
             //First 5 bytes of the SHA1 hashcode of "<VER>_<ClientVersion><RanNumber>*ALU"
 
-            string szDescendTemp = string.Empty;
             // For version "2.1" this gives "ACC_2.1_1" + 8 random hex + 10 hash hex characters.
-            szDescendTemp = _szCurrentVersion + "_" + szClientVersion + szRan64 + szVal0;
-
-            return szDescendTemp;
+            return _szCurrentVersion + "_" + szClientVersion + szRan64 + szVal0;
         }
 
         public static string BuildStr_Alririo_V2(string _szXmlFileHash, string _szSN, string _szRT)
         {
             Log.t("LiveUpdater.Report::BuildStr_Alririo_V2()");
             //RT=4 for Report
-            string szAlririoString = string.Empty;
-            int nMax = Convert.ToInt32(0xFFFF);
+            int nMax = 0xFFFF;
             string szRan1 = String.Format("{0:X4}", GetSecureRandom(nMax));
             string szRan2 = String.Format("{0:X4}", GetSecureRandom(nMax));
             string szRan64 = szRan1 + szRan2;
@@ -277,9 +273,7 @@ namespace Alririo.CareCenter.LiveUpdate
             }
 
             // With a 40-character hex file hash the result is 58 characters: 1 + 40 + 7 + 10.
-            szAlririoString = szClientVersion + _szXmlFileHash + szRan64 + szVal0;
-
-            return szAlririoString;
+            return szClientVersion + _szXmlFileHash + szRan64 + szVal0;
         }
 
         /// <summary>
@@ -409,11 +403,11 @@ namespace Alririo.CareCenter.LiveUpdate
         {
             Log.t("LiveUpdater.Report::ReadCallback()");
             PostRequestState myRequestState = (PostRequestState)asynchronousResult.AsyncState;
-            WebRequest myHttpWebRequest1 = (WebRequest)myRequestState.request;
+            WebRequest request = myRequestState.request;
             Stream postStream;
             try
             {
-                postStream = myHttpWebRequest1.EndGetRequestStream(asynchronousResult);
+                postStream = request.EndGetRequestStream(asynchronousResult);
             }
             catch (Exception e)
             {
@@ -466,7 +460,7 @@ namespace Alririo.CareCenter.LiveUpdate
 
             try
             {
-                HttpWResponse = (HttpWebResponse)myHttpWebRequest1.GetResponse();
+                HttpWResponse = (HttpWebResponse)request.GetResponse();
             }
             catch (ProtocolViolationException e)
             {

@@ -134,10 +134,9 @@ namespace Alririo.CareCenter.LiveUpdate
 
             try
             {
-                string _szVersion = string.Empty;
                 XmlDocument _XmlDocument = new XmlDocument();
                 _XmlDocument.Load(Path.Combine(UpdaterEnvironment.SelfUpgradeDirPath, "fpex.xml"));
-                _szVersion = _XmlDocument.SelectSingleNode("/FixpackExtension/SelfUpgrade/VERSION").InnerText;
+                string _szVersion = _XmlDocument.SelectSingleNode("/FixpackExtension/SelfUpgrade/VERSION").InnerText;
                 // Text that is not digits, is negative, or exceeds 4294967295 throws, and 0 is
                 // returned. A manifest whose VERSION cannot be read therefore never counts as
                 // newer than an installed version above 0.
