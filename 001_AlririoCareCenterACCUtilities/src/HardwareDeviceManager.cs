@@ -914,18 +914,18 @@ namespace Alririo.CareCenter.ACCUtilities {
                         SelectQuery adapterQuery = new SelectQuery("Win32_NetworkAdapter");
                         ManagementObjectSearcher adapterSearcher = new ManagementObjectSearcher(adapterQuery);
 
-                        List<uint> lstrIndex = new List<uint>();
+                        List<uint> lstIndex = new List<uint>();
                         // Turns each cached adapter name into its WMI Index. If two adapters share
                         // a name, both indexes are added.
                         foreach (String strAdapterName in lstrNetwork_adapter) {
                             foreach (ManagementObject adapter in adapterSearcher.Get()) {
                                 if (strAdapterName == adapter["Name"].ToString()) {
-                                    lstrIndex.Add((UInt32)adapter["Index"]);
+                                    lstIndex.Add((UInt32)adapter["Index"]);
                                 }
                             }
                         }
 
-                        foreach (UInt32 u in lstrIndex) {
+                        foreach (UInt32 u in lstIndex) {
                             foreach (ManagementObject obj in searcher.Get()) {
                                 UInt32 u32Index = (UInt32)obj["Index"];
                                 String strIPv4 = "";
