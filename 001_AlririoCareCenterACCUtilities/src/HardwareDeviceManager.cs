@@ -937,25 +937,11 @@ namespace Alririo.CareCenter.ACCUtilities {
                                     String strMACAddress = (String)obj["MACAddress"];
 
                                     if (ipAddress != null) {
-                                        int counter = 0;
                                         foreach (String strAddress in ipAddress) {
-                                            // With a single address, a colon marks it as IPv6;
-                                            // otherwise it is IPv4.
-                                            if (ipAddress.Length == 1) {
-                                                if (strAddress.IndexOf(":") != -1) {
-                                                    lstrIPv6.Add(strAddress);
-                                                    strIPv6 = strAddress;
-                                                    break;
-                                                }
-                                                lstrIPv4.Add(strAddress);
-                                                strIPv4 = strAddress;
-                                                break;
-                                            }
-
-                                            // With several addresses, a colon marks each IPv6 one
-                                            // as well. So an adapter can add several entries to
-                                            // either list, and the lists need not line up
-                                            // one-to-one with the MAC list.
+                                            // A colon marks an IPv6 address; otherwise it is IPv4.
+                                            // So an adapter can add several entries to either
+                                            // list, and the lists need not line up one-to-one
+                                            // with the MAC list.
                                             if (strAddress.IndexOf(":") == -1) {
                                                 lstrIPv4.Add(strAddress);
                                                 strIPv4 = strAddress;
@@ -964,7 +950,6 @@ namespace Alririo.CareCenter.ACCUtilities {
                                                 lstrIPv6.Add(strAddress);
                                                 strIPv6 = strAddress;
                                             }
-                                            counter++;
                                         }
 
                                         // Each matched adapter adds at least one entry to each
