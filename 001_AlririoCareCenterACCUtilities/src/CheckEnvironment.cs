@@ -100,9 +100,7 @@ namespace Alririo.CareCenter.ACCUtilities
         /// </summary>
         public int CheckDPI()
         {
-            IntPtr hdc = GetDC(IntPtr.Zero);
-            double dpi = GetDeviceCaps(hdc, LOGPIXELSX);
-            ReleaseDC(IntPtr.Zero, hdc);
+            double dpi = GetDpiX;
             int iDpiStep = 96;
             if (dpi <= 96)
                 iDpiStep = 96;
